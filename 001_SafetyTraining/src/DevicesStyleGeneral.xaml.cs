@@ -1,0 +1,15 @@
+namespace SafetyTraining {
+    /// <summary>
+    ///DevicesStyleGeneral
+    /// </summary>
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("DevicesStyleGeneral.xaml")]
+    public partial class DevicesStyleGeneral : global::Xamarin.Forms.ResourceDictionary {
+        
+        public DevicesStyleGeneral() {
+            // Styles come from DevicesStyleGeneral.xaml; without InitializeComponent this
+            // dictionary stays empty.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SafetyTraining
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DevicesStyleSmall : ResourceDictionary
+    {
+        public DevicesStyleSmall()
+        {
+            // Loads the XAML-declared styles; without it the dictionary stays empty.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using SafetyTraining.ViewModels.Edit;
+using SafetyTraining.Views;
+using Xamarin.Forms;
+
+namespace SafetyTraining.Services
+{
+    /// <summary>
+    /// Implements IRoutingService on top of Xamarin.Forms Shell; every call goes through
+    /// Shell.Current, so it only works once the Shell has been created.
+    /// </summary>
+    public class ShellRoutingService : IRoutingService
+    {
+        public ShellRoutingService()
+        {
+        }
+
+        public System.Threading.Tasks.Task NavigateTo(string route)
+        {
+            return Shell.Current.GoToAsync(route);
+        }
+
+        public System.Threading.Tasks.Task GoBack()
+        {
+            return Shell.Current.Navigation.PopAsync();
+        }
+
+        public System.Threading.Tasks.Task GoBackModal()
+        {
+            return Shell.Current.Navigation.PopModalAsync();
+        }
+
+        public System.Threading.Tasks.Task LoginAssistance()
+        {
+            return Shell.Current.Navigation.PushModalAsync(new LoginAssistance());
+        }
+
+        public System.Threading.Tasks.Task Registration()
+        {
+            return Shell.Current.Navigation.PushModalAsync(new RegistrationPage());
+        }
+
+        /// <summary>
+        /// The signature page gets the caller's view model as its binding context, so edits made
+        /// there are visible to the caller after going back.
+        /// </summary>
+        public System.Threading.Tasks.Task EditSingleSignature(SignaturesViewModel viewModel)
+        {
+            var page = new EditSingleSignaturePage {BindingContext = viewModel};
+            return Shell.Current.Navigation.PushAsync(page);
+        }
+
+        public System.Threading.Tasks.Task Edit(Models.TrainingEvent trainingEvent)
+        {
+            // The meeting is handed over through a static property rather than the route, so it
+            // must be set before navigating and stays set until overwritten.
+            ViewModels.EditViewModel.PassedMeeting = trainingEvent;
+            return NavigateTo("edit");
+        }
+    }
+}

@@ -1,0 +1,14 @@
+#pragma warning disable 1591
+
+namespace SafetyTraining.Droid {
+    public partial class Resource {
+        public partial class Style {
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Style() {
+            }
+        }
+    }
+}
