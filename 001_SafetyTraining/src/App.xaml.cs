@@ -7,6 +7,7 @@ using Xamarin.Forms.Internals;
 using Quararel.Xamarin.Services;
 using Quararel.Xamarin.Models;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace SafetyTraining
 {
     public partial class App : Application
@@ -23,9 +24,10 @@ namespace SafetyTraining
             Quararel.Xamarin.Platform.Init();
             SetupDataProvider();
 
+            // App.xaml sets a new Resources dictionary, so the styles are added after it.
+            InitializeComponent();
             LoadStyles();
 
-            InitializeComponent();
             MainPage = new AppShell();
         }
 

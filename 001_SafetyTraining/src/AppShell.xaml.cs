@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using SafetyTraining.Services;
 using SafetyTraining.Models;
 using Splat;
-using Quararel.Xamarin.Db;
 using Quararel.Xamarin.Pages;
 using Quararel.Xamarin.Models;
 

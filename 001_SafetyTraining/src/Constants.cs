@@ -4,8 +4,9 @@ using SQLite;
 namespace SafetyTraining
 {
     /// <summary>
-    /// Every member is a const, so its value is copied into each calling assembly at compile time.
-    /// After changing a value, rebuild every project that uses it.
+    /// The consts are copied into each calling assembly at compile time; after changing one,
+    /// rebuild every project that uses it. The server addresses are static readonly, read once
+    /// from the environment.
     /// </summary>
     public class Constants
     {
@@ -22,11 +23,32 @@ namespace SafetyTraining
         /// </summary>
         public const string SafetyDocsProductId = "3";
 
+        /// <summary>
+        /// The training service's base address, ending in "/": SAFETYTRAINING_SERVER, e.g.
+        /// "http://127.0.0.1:5080/". Every service, document and photo address is built from it.
+        /// </summary>
+        public static readonly string TrainingServer = FromEnvironment("SAFETYTRAINING_SERVER", "https://api.training-portal.example/");
+
+        /// <summary>
+        /// The sign-in authority's base address, ending in "/": SAFETYTRAINING_SIGNIN, e.g.
+        /// "http://127.0.0.1:5080/oauth2/".
+        /// </summary>
+        public static readonly string SignInServer = FromEnvironment("SAFETYTRAINING_SIGNIN", "https://login.microsoftonline.com/common/oauth2/");
+
+        /// <summary>
+        /// An unset or blank variable keeps the default.
+        /// </summary>
+        private static string FromEnvironment(string name, string defaultValue)
+        {
+            var value = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrWhiteSpace(value) ? defaultValue : value.Trim().TrimEnd('/') + "/";
+        }
+
         #endregion
 
         #region OAuthConstants
-        public const string OAuthTokenURL = "https://login.microsoftonline.com/common/oauth2/token";
-        public const string OAuthLoginURL = "https://login.microsoftonline.com/common/oauth2/authorize";
+        public static readonly string OAuthTokenURL = SignInServer + "token";
+        public static readonly string OAuthLoginURL = SignInServer + "authorize";
         public const string OAuthClientId = "<OAUTH_CLIENT_ID>";
         public const string OAuthResponseUrl = "safetytraining://auth";
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SafetyTraining
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DevicesStyleGeneral : ResourceDictionary
     {
         /// <summary>

@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace SafetyTraining
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DevicesStyleSmall : ResourceDictionary
     {
-        public DevicesStyleSmall()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Entries are read back through this[...] by later entries, so each key must be added
         /// before anything that reads it. Adding a key twice throws.

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Quararel.Xamarin.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DropDownList : PrimaryControlBase
     {
         #region Bindable Properties

@@ -60,7 +60,7 @@ namespace SafetyTraining.Services
         {
             try
             {
-                return await this._RestService.PostWebServiceAsync("https://login.microsoftonline.com/common/oauth2/token", parameters);
+                return await this._RestService.PostWebServiceAsync(Constants.OAuthTokenURL, parameters);
             }
             catch
             {

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using SafetyTraining.Models;
+using Splat;
 using Quararel.Xamarin.Extensions;
 using System;
 using System.Collections.Generic;
@@ -23,38 +24,38 @@ namespace SafetyTraining.Services
         /// store.
         /// </summary>
         public bool SupportsOfflineUse { get { return false; } }
-        internal static string SafetyDocsUrl { get; } = "https://api.training-portal.example/SafetyDocs.asmx/GetSafetyDocs";
-        internal static string GetMenuUrl { get; } = "https://api.training-portal.example/training.asmx/GetMenu";
-        internal static string ProcessLoginTokenUrl { get; } = "https://api.training-portal.example/training.asmx/processloginToken";
-        internal static string UserLoginUrl { get; } = "https://api.training-portal.example/training.asmx/UserLogin";
-        internal static string DeleteAccountUrl { get; } = "https://api.training-portal.example/training.asmx/DeleteAccount";
-        internal static string ResetPasswordUrl { get; } = "https://api.training-portal.example/training.asmx/ResetPassword";
-        internal static string VerifyUUIDUrl { get; } = "https://api.training-portal.example/training.asmx/VerifyUUID";
-        internal static string LoginHelpUrl { get; } = "https://api.training-portal.example/training.asmx/LoginHelp";
-        public static string GetAdsUrl { get; } = "https://api.training-portal.example/training.asmx/GetAds";
-        internal static string CreateAccountUrl { get; } = "https://api.training-portal.example/training.asmx/CreateTrainingAccount";
-        internal static string GetTrainingEventsUrl { get; } = "https://api.training-portal.example/training.asmx/GetTrainingEvents";
-        internal static string GetToolBoxTalkIndustriesUrl { get; } = "https://api.training-portal.example/training.asmx/GetToolBoxTalkIndustries";
-        internal static string GetToolBoxTalkCategoriesUrl { get; } = "https://api.training-portal.example/training.asmx/GetToolBoxTalkCategories";
-        internal static string GetTrainingUsersGroupsUrl { get; } = "https://api.training-portal.example/training.asmx/GetTrainingUsersGroups";
-        internal static string CreateTrainingEventUrl { get; } = "https://api.training-portal.example/training.asmx/CreateTrainingEvent";
-        internal static string GetTrainingEventsUsersAttendanceUrl { get; } = "https://api.training-portal.example/training.asmx/GetTrainingEventsUsersAttendance";
-        internal static string UpdateTrainingEventsUsersAttendanceUrl { get; } = "https://api.training-portal.example/training.asmx/UpdateTrainingEventsUsersAttendance";
-        internal static string GetToolBoxTalksWSearchUrl { get; } = "https://api.training-portal.example/training.asmx/GetToolBoxTalksWSearch";
-        internal static string GetTrainingEventsUsersSignaturesUrl { get; } = "https://api.training-portal.example/training.asmx/GetTrainingEventsUsersSignatures";
-        internal static string FileUploadUrl { get; } = "https://api.training-portal.example/training.asmx/FileUpload";
-        internal static string DeleteTrainingEventsUsersSignatureUrl { get; } = "https://api.training-portal.example/training.asmx/DeleteTrainingEventsUsersSignature";
-        internal static string DeletePhotoUrl { get; } = "https://api.training-portal.example/training.asmx/DeletePhoto";
-        internal static string DeleteTrainingEventUrl { get; } = "https://api.training-portal.example/training.asmx/DeleteTrainingEvent";
-        internal static string ValidateEventUrl { get; } = "https://api.training-portal.example/training.asmx/ValidateEvent";
-        internal static string EmailReportUrl { get; } = "https://api.training-portal.example/training.asmx/EmailReport";
-        internal static string SelectTrainingUsersUrl { get; } = "https://api.training-portal.example/training.asmx/SelectTrainingUsers";
-        internal static string EmailTrainingUrl { get; } = "https://api.training-portal.example/training.asmx/EmailTraining";
-        internal static string UpdateTrainingUserUrl { get; } = "https://api.training-portal.example/training.asmx/UpdateTrainingUser";
-        internal static string CreateTrainingUserUrl { get; } = "https://api.training-portal.example/training.asmx/CreateTrainingUser";
-        internal static string DeleteTrainingUserUrl { get; } = "https://api.training-portal.example/training.asmx/DeleteTrainingUser";
-        internal static string GetTrainingEventsBySearchV2Url { get; } = "https://api.training-portal.example/training.asmx/GetTrainingEventsBySearchV2";
-        internal static string GetUserSettingsUrl { get; } = "https://api.training-portal.example/training.asmx/GetUserSettings";
+        internal static string SafetyDocsUrl { get; } = Constants.TrainingServer + "SafetyDocs.asmx/GetSafetyDocs";
+        internal static string GetMenuUrl { get; } = Constants.TrainingServer + "training.asmx/GetMenu";
+        internal static string ProcessLoginTokenUrl { get; } = Constants.TrainingServer + "training.asmx/processloginToken";
+        internal static string UserLoginUrl { get; } = Constants.TrainingServer + "training.asmx/UserLogin";
+        internal static string DeleteAccountUrl { get; } = Constants.TrainingServer + "training.asmx/DeleteAccount";
+        internal static string ResetPasswordUrl { get; } = Constants.TrainingServer + "training.asmx/ResetPassword";
+        internal static string VerifyUUIDUrl { get; } = Constants.TrainingServer + "training.asmx/VerifyUUID";
+        internal static string LoginHelpUrl { get; } = Constants.TrainingServer + "training.asmx/LoginHelp";
+        public static string GetAdsUrl { get; } = Constants.TrainingServer + "training.asmx/GetAds";
+        internal static string CreateAccountUrl { get; } = Constants.TrainingServer + "training.asmx/CreateTrainingAccount";
+        internal static string GetTrainingEventsUrl { get; } = Constants.TrainingServer + "training.asmx/GetTrainingEvents";
+        internal static string GetToolBoxTalkIndustriesUrl { get; } = Constants.TrainingServer + "training.asmx/GetToolBoxTalkIndustries";
+        internal static string GetToolBoxTalkCategoriesUrl { get; } = Constants.TrainingServer + "training.asmx/GetToolBoxTalkCategories";
+        internal static string GetTrainingUsersGroupsUrl { get; } = Constants.TrainingServer + "training.asmx/GetTrainingUsersGroups";
+        internal static string CreateTrainingEventUrl { get; } = Constants.TrainingServer + "training.asmx/CreateTrainingEvent";
+        internal static string GetTrainingEventsUsersAttendanceUrl { get; } = Constants.TrainingServer + "training.asmx/GetTrainingEventsUsersAttendance";
+        internal static string UpdateTrainingEventsUsersAttendanceUrl { get; } = Constants.TrainingServer + "training.asmx/UpdateTrainingEventsUsersAttendance";
+        internal static string GetToolBoxTalksWSearchUrl { get; } = Constants.TrainingServer + "training.asmx/GetToolBoxTalksWSearch";
+        internal static string GetTrainingEventsUsersSignaturesUrl { get; } = Constants.TrainingServer + "training.asmx/GetTrainingEventsUsersSignatures";
+        internal static string FileUploadUrl { get; } = Constants.TrainingServer + "training.asmx/FileUpload";
+        internal static string DeleteTrainingEventsUsersSignatureUrl { get; } = Constants.TrainingServer + "training.asmx/DeleteTrainingEventsUsersSignature";
+        internal static string DeletePhotoUrl { get; } = Constants.TrainingServer + "training.asmx/DeletePhoto";
+        internal static string DeleteTrainingEventUrl { get; } = Constants.TrainingServer + "training.asmx/DeleteTrainingEvent";
+        internal static string ValidateEventUrl { get; } = Constants.TrainingServer + "training.asmx/ValidateEvent";
+        internal static string EmailReportUrl { get; } = Constants.TrainingServer + "training.asmx/EmailReport";
+        internal static string SelectTrainingUsersUrl { get; } = Constants.TrainingServer + "training.asmx/SelectTrainingUsers";
+        internal static string EmailTrainingUrl { get; } = Constants.TrainingServer + "training.asmx/EmailTraining";
+        internal static string UpdateTrainingUserUrl { get; } = Constants.TrainingServer + "training.asmx/UpdateTrainingUser";
+        internal static string CreateTrainingUserUrl { get; } = Constants.TrainingServer + "training.asmx/CreateTrainingUser";
+        internal static string DeleteTrainingUserUrl { get; } = Constants.TrainingServer + "training.asmx/DeleteTrainingUser";
+        internal static string GetTrainingEventsBySearchV2Url { get; } = Constants.TrainingServer + "training.asmx/GetTrainingEventsBySearchV2";
+        internal static string GetUserSettingsUrl { get; } = Constants.TrainingServer + "training.asmx/GetUserSettings";
 
         /// <summary>
         /// Resolves IVariables from the Splat locator, so a registration must already exist before
@@ -245,7 +246,7 @@ namespace SafetyTraining.Services
         {
             if (!filePath.StartsWith("http"))
             {
-                filePath = "https://api.training-portal.example/" + filePath;
+                filePath = Constants.TrainingServer + filePath;
             }
             return GetBytes(filePath);
         }
@@ -468,7 +469,7 @@ namespace SafetyTraining.Services
         {
             // The path is appended after a double slash. Unlike GetPhotoBytes, it is never checked
             // for an absolute "http" prefix.
-            return "https://api.training-portal.example//" + filePath;
+            return Constants.TrainingServer + "/" + filePath;
         }
 
         public Task<List<TrainingUser>> GetUsers(string searchTerms)

@@ -25,7 +25,7 @@ namespace SafetyTraining.ViewModels
 
         public PhotoViewModel Photo { get; }
 
-        public SettingsViewModel Settings { get; }
+        public Edit.SettingsViewModel Settings { get; }
 
         public EmailViewModel Email { get; }
 
@@ -57,7 +57,7 @@ namespace SafetyTraining.ViewModels
 
             this.Photo = new PhotoViewModel(EditViewModel.PassedMeeting, this.Routing, this.Variables, this._DialogService, this._RestService);
 
-            this.Settings = new SettingsViewModel(EditViewModel.PassedMeeting, this.Routing, this.Variables, this._DialogService);
+            this.Settings = new Edit.SettingsViewModel(EditViewModel.PassedMeeting, this.Routing, this.Variables, this._DialogService);
 
             this.Email = new EmailViewModel(EditViewModel.PassedMeeting, this.Routing, this.Variables, this._DialogService, this._RestService);
 

@@ -326,7 +326,7 @@ namespace SafetyTraining.ViewModels
         {
             try
             {
-                var authUrl = new Uri("https://login.microsoftonline.com/common/oauth2/authorize?client_id=YOUR_CLIENT_ID&response_type=code&redirect_uri=safetytraining://auth&scope=openid&state=12345&response_mode=query");
+                var authUrl = new Uri(Constants.OAuthLoginURL + "?client_id=YOUR_CLIENT_ID&response_type=code&redirect_uri=safetytraining://auth&scope=openid&state=12345&response_mode=query");
                 var callbackUrl = new Uri("safetytraining://auth");
                 string code = null;
 
@@ -454,7 +454,7 @@ namespace SafetyTraining.ViewModels
         {
             try
             {
-                return await this._RestService.PostWebServiceAsync("https://login.microsoftonline.com/common/oauth2/token", parameters);
+                return await this._RestService.PostWebServiceAsync(Constants.OAuthTokenURL, parameters);
             }
             catch
             {

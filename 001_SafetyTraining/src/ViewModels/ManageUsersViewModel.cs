@@ -396,7 +396,7 @@ namespace SafetyTraining.ViewModels
 		{
 			try
 			{
-				return await DataProvider.GetUserGroups();
+				return await _RestService.GetAllUserGroups();
 			}
 			catch
 			{

@@ -1,0 +1,7 @@
+namespace Quararel.Xamarin.Behaviors
+{
+    public interface IAction
+    {
+        bool Execute(object sender, object parameter);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Quararel.Xamarin.Models.Enums
+{
+    public enum CheckboxColor
+    {
+        Dark,
+        White,
+        Green
+    }
+}

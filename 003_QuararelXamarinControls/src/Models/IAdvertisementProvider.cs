@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Quararel.Xamarin.Models
+{
+    public interface IAdvertisementProvider
+    {
+        Task<List<AdvertisementItem>> GetAll();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Quararel.Xamarin.Models
+{
+    public interface ISafetyDocItemProvider
+    {
+        Task<List<SafetyDocItem>> GetAll();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Quararel.Xamarin.Models
+{
+    public class Location
+    {
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using SafetyTraining.Host;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+// Xamarin.Forms keeps one application, one main thread and one set of preferences per process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SafetyTraining.Tests
+{
+    /// <summary>
+    /// Starts the app as the README's start does: the training service replacement on a free loopback port, the two
+    /// settings pointing at it, the host example's phone platform, then a fresh install of the app.
+    /// </summary>
+    public static class AppStart
+    {
+        static Process _Service;
+        static readonly object _Lock = new object();
+
+        public static string ServerUrl { get; private set; }
+
+        /// <summary>Starts the service once per test run; the app reads the settings once.</summary>
+        public static void StartService()
+        {
+            lock (_Lock)
+            {
+                if (_Service != null) return;
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                ServerUrl = $"http://127.0.0.1:{port}/";
+                Environment.SetEnvironmentVariable("SAFETYTRAINING_SERVER", ServerUrl);
+                Environment.SetEnvironmentVariable("SAFETYTRAINING_SIGNIN", ServerUrl + "oauth2/");
+
+                var testFolder = Path.GetDirectoryName(typeof(AppStart).Assembly.Location);
+                var configuration = new DirectoryInfo(testFolder).Parent.Name;
+                var root = testFolder;
+                while (!File.Exists(Path.Combine(root, "SafetyTraining.sln"))) root = Path.GetDirectoryName(root);
+                var serviceFolder = Path.Combine(root, "stubs", "TrainingService", "bin", configuration, "net10.0");
+                var start = new ProcessStartInfo("dotnet", $"TrainingService.dll --urls {ServerUrl.TrimEnd('/')}")
+                {
+                    WorkingDirectory = serviceFolder,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                };
+                start.Environment["HOME"] = PhonePlatform.MachineHome;
+                _Service = Process.Start(start);
+                _Service.OutputDataReceived += (s, e) => { };
+                _Service.BeginOutputReadLine();
+                _Service.BeginErrorReadLine();
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { _Service.Kill(true); } catch { } };
+
+                using var http = new HttpClient();
+                for (var i = 0; ; i++)
+                {
+                    try
+                    {
+                        if (http.GetAsync(ServerUrl + "outbox").Result.IsSuccessStatusCode) break;
+                    }
+                    catch when (i < 200)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A fresh install started from the launcher; <paramref name="preferences"/> are what an earlier run saved.
+        /// </summary>
+        public static App Start(params (string Key, object Value)[] preferences)
+        {
+            StartService();
+            PhonePlatform.Reset();
+            foreach (var (key, value) in preferences)
+            {
+                if (value is int number) Preferences.Set(key, number);
+                else Preferences.Set(key, (string)value);
+            }
+            return PhonePlatform.StartApp();
+        }
+
+        /// <summary>
+        /// A saved sign-in of dana (account 1001, allowed to start trainings) on her registered phone: the start verifies
+        /// the device and lands on Toolbox Talks with the account's menu.
+        /// </summary>
+        public static async Task<App> StartSignedIn()
+        {
+            var app = Start(("Auth", 1), ("UsersLogin", "dana"), ("uuid", "PHONE-DANA-0001"), ("AccountID", 1001),
+                ("TrainingUserid", 1), ("UsersEmail", "dana.reyes@acme.example"));
+            Assert.True(await PhonePlatform.WaitUntil(() => Location() == "//toolboxtalks"), Location());
+            return app;
+        }
+
+        public static string Location() => Shell.Current?.CurrentState?.Location?.OriginalString;
+
+        /// <summary>The page the person sees: the top of the Shell's stack, or a modal over it.</summary>
+        public static Page CurrentPage() => PhonePlatform.Invoke(() =>
+            Shell.Current.Navigation.ModalStack.LastOrDefault() ?? Shell.Current.CurrentPage);
+
+        public static Task<bool> ScreenIs<TPage>() where TPage : Page =>
+            PhonePlatform.WaitUntil(() => CurrentPage() is TPage);
+
+        public static Task<bool> AlertShown(string text) =>
+            PhonePlatform.WaitUntil(() => { lock (PhonePlatform.Alerts) return PhonePlatform.Alerts.Any(a => a.Contains(text)); });
+
+        /// <summary>The emails the service would have sent.</summary>
+        public static async Task<JArray> Outbox()
+        {
+            using var http = new HttpClient();
+            return JArray.Parse(await http.GetStringAsync(ServerUrl + "outbox"));
+        }
+    }
+}
