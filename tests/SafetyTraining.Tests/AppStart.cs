@@ -24,6 +24,7 @@ namespace SafetyTraining.Tests
     public static class AppStart
     {
         static Process _Service;
+        static string _ServiceFolder;
         static readonly object _Lock = new object();
 
         public static string ServerUrl { get; private set; }
@@ -46,31 +47,52 @@ namespace SafetyTraining.Tests
                 var configuration = new DirectoryInfo(testFolder).Parent.Name;
                 var root = testFolder;
                 while (!File.Exists(Path.Combine(root, "SafetyTraining.sln"))) root = Path.GetDirectoryName(root);
-                var serviceFolder = Path.Combine(root, "stubs", "TrainingService", "bin", configuration, "net10.0");
-                var start = new ProcessStartInfo("dotnet", $"TrainingService.dll --urls {ServerUrl.TrimEnd('/')}")
-                {
-                    WorkingDirectory = serviceFolder,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                };
-                start.Environment["HOME"] = PhonePlatform.MachineHome;
-                _Service = Process.Start(start);
-                _Service.OutputDataReceived += (s, e) => { };
-                _Service.BeginOutputReadLine();
-                _Service.BeginErrorReadLine();
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { _Service.Kill(true); } catch { } };
+                _ServiceFolder = Path.Combine(root, "stubs", "TrainingService", "bin", configuration, "net10.0");
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => StopService();
+                RunService();
+            }
+        }
 
-                using var http = new HttpClient();
-                for (var i = 0; ; i++)
+        /// <summary>Starts the service anew on the same address, with its seed data only.</summary>
+        public static void ReseedService()
+        {
+            StartService();
+            lock (_Lock)
+            {
+                StopService();
+                RunService();
+            }
+        }
+
+        static void StopService()
+        {
+            try { _Service.Kill(true); _Service.WaitForExit(); } catch { }
+        }
+
+        static void RunService()
+        {
+            var start = new ProcessStartInfo("dotnet", $"TrainingService.dll --urls {ServerUrl.TrimEnd('/')}")
+            {
+                WorkingDirectory = _ServiceFolder,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.Environment["HOME"] = PhonePlatform.MachineHome;
+            _Service = Process.Start(start);
+            _Service.OutputDataReceived += (s, e) => { };
+            _Service.BeginOutputReadLine();
+            _Service.BeginErrorReadLine();
+
+            using var http = new HttpClient();
+            for (var i = 0; ; i++)
+            {
+                try
                 {
-                    try
-                    {
-                        if (http.GetAsync(ServerUrl + "outbox").Result.IsSuccessStatusCode) break;
-                    }
-                    catch when (i < 200)
-                    {
-                        System.Threading.Thread.Sleep(100);
-                    }
+                    if (http.GetAsync(ServerUrl + "outbox").Result.IsSuccessStatusCode) break;
+                }
+                catch when (i < 200)
+                {
+                    System.Threading.Thread.Sleep(100);
                 }
             }
         }
