@@ -103,6 +103,10 @@ namespace SafetyTraining.Host
         public static void Reset()
         {
             Init();
+            // Uninstalling ends the app's process, and with it the connection SqliteDatabase keeps in a static field.
+            var connection = typeof(Services.SqliteDatabase).GetField("_Connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            (connection.GetValue(null) as SQLite.SQLiteAsyncConnection)?.CloseAsync().Wait();
+            connection.SetValue(null, null);
             if (Directory.Exists(DataFolder))
             {
                 Directory.Delete(DataFolder, true);
