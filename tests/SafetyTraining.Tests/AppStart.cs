@@ -95,6 +95,8 @@ namespace SafetyTraining.Tests
                     System.Threading.Thread.Sleep(100);
                 }
             }
+            // Another program took the port between choosing it and the service's start.
+            if (_Service.HasExited) throw new InvalidOperationException("The training service did not start on " + ServerUrl);
         }
 
         /// <summary>
