@@ -11,7 +11,7 @@ namespace SafetyTraining.Models
         /// JsonIgnore keeps Id and TrainingEventId out of the service payload; TrainingEventId is
         /// filled in locally on save.
         /// </summary>
-        [Column("id"), JsonIgnore, PrimaryKey]
+        [Column("id"), JsonIgnore, PrimaryKey, AutoIncrement]
         public int Id { get; set; }
 
         [Column("te"), JsonIgnore, Indexed("trainingEventUsersIdx1", 1)]

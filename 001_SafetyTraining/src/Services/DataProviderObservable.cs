@@ -14,7 +14,7 @@ namespace SafetyTraining.Services
             // A null provider is rejected before any observer is notified.
             this.CurrentDataProvider = dataProvider ?? throw new ArgumentNullException(nameof(dataProvider));
 
-            foreach (var observer in this._Observers)
+            foreach (var observer in this._Observers.ToList())
             {
                 observer.OnNext(dataProvider);
             }

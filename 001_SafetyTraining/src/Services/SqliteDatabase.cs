@@ -140,6 +140,7 @@ namespace SafetyTraining.Services
 
         public async Task<byte[]> GetPhotoBytes(string filePath)
         {
+            filePath = _FileManager.ConvertToFullPath(filePath);
             if (!File.Exists(filePath))
             {
                 return null;
@@ -200,7 +201,15 @@ namespace SafetyTraining.Services
             foreach (var user in attendance)
             {
                 user.TrainingEventId = trainingEventId;
-                await _Connection.InsertOrReplaceAsync(user);
+                // An attendee already stored keeps its row, names and signature; only the flag changes.
+                var stored = await _Connection.Table<EventUser>().FirstOrDefaultAsync(x => x.TrainingEventId == trainingEventId && x.TrainingUserId == user.TrainingUserId);
+                if (stored == null)
+                {
+                    await _Connection.InsertAsync(user);
+                    continue;
+                }
+                stored.Selected = user.Selected;
+                await _Connection.UpdateAsync(stored);
             }
             return true;
         }

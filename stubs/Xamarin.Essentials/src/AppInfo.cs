@@ -11,6 +11,7 @@ namespace Xamarin.Essentials
 
     public static class VersionTracking
     {
-        public static string CurrentVersion => "1.0";
+        /// <summary>The installed version; it follows version 1.5, whose database the app's 1.5 migrator upgrades.</summary>
+        public static string CurrentVersion => "2.0";
     }
 }

@@ -120,7 +120,7 @@ namespace SafetyTraining.ViewModels.Edit
         /// </summary>
         private async Task<byte[]> TryToLoadPhotoBytesFromService()
         {
-            try { return await _RestService.GetBytes(_RestService.GetPhotoUrl(_Meeting.PictureFile)); }
+            try { return await DataProvider.GetPhotoBytes(_Meeting.PictureFile); }
             catch { return null; }
         }
 
@@ -132,7 +132,7 @@ namespace SafetyTraining.ViewModels.Edit
 
         private async Task<bool> TryToUploadPhotoToService()
         {
-            try { return await _RestService.SavePhoto(_Meeting.TrainingEventId, Photo); }
+            try { return await DataProvider.SavePhoto(_Meeting.TrainingEventId, Photo); }
             catch { return false; }
         }
     }
