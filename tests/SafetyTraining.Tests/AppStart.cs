@@ -103,6 +103,7 @@ namespace SafetyTraining.Tests
         public static App Start(params (string Key, object Value)[] preferences)
         {
             StartService();
+            EndProcess();
             PhonePlatform.Reset();
             foreach (var (key, value) in preferences)
             {
@@ -141,6 +142,25 @@ namespace SafetyTraining.Tests
         {
             using var http = new HttpClient();
             return JArray.Parse(await http.GetStringAsync(ServerUrl + "outbox"));
+        }
+
+        /// <summary>
+        /// Ends the app's process, as Android does before a new start: the app's one database connection (a static of
+        /// SqliteDatabase) is closed, so the next start opens the database file anew.
+        /// </summary>
+        public static void EndProcess()
+        {
+            var field = typeof(Services.SqliteDatabase).GetField("_Connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            ((SQLite.SQLiteAsyncConnection)field.GetValue(null))?.CloseAsync().Wait();
+            field.SetValue(null, null);
+        }
+
+        /// <summary>Goes to the Shell route and returns the view model of the page shown there.</summary>
+        public static async Task<T> Open<T>(string route)
+        {
+            await PhonePlatform.Run(() => Shell.Current.GoToAsync(route));
+            Assert.True(await PhonePlatform.WaitUntil(() => CurrentPage().BindingContext is T), Location());
+            return PhonePlatform.Invoke(() => (T)CurrentPage().BindingContext);
         }
     }
 }
