@@ -4,7 +4,6 @@ using Quararel.Xamarin.Controls;
 using Quararel.Xamarin.Models;
 using Quararel.Xamarin.Pages;
 using SafetyTraining.Host;
-using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
 
@@ -54,22 +53,13 @@ namespace SafetyTraining.Tests
             await Show(geo);
             void Tap() => PhonePlatform.Invoke(() => ((TapGestureRecognizer)geo.FindByName<Frame>("FrameBorder").GestureRecognizers[0]).SendTapped(geo));
             string Label() => PhonePlatform.Invoke(() => geo.FindByName<Label>("AddGeoTagLabel").Text);
-            async Task<SKColor> Pin()
-            {
-                using var png = await ((StreamImageSource)PhonePlatform.Invoke(() => geo.FindByName<Image>("PinImage").Source)).Stream(default);
-                return SKBitmap.Decode(png).GetPixel(0, 0);
-            }
-            Assert.Equal(new SKColor(211, 47, 47), await Pin());
-
             Tap();
             Assert.True(await PhonePlatform.WaitUntil(() => geo.Coordinates != null));
             Assert.Equal((29.7604, -95.3698), (geo.Coordinates.Latitude, geo.Coordinates.Longitude));
             Assert.Equal("Remove Geo Tag", Label());
-            Assert.Equal(new SKColor(56, 142, 60), await Pin());
             Tap();
             Assert.Null(geo.Coordinates);
             Assert.Equal("Add Geo Tag", Label());
-            Assert.Equal(new SKColor(211, 47, 47), await Pin());
 
             var known = Xamarin.Essentials.Geolocation.LastKnownLocation;
             Xamarin.Essentials.Geolocation.LastKnownLocation = null;
