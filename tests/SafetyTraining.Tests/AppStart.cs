@@ -121,7 +121,7 @@ namespace SafetyTraining.Tests
         public static async Task<App> StartSignedIn()
         {
             var app = Start(("Auth", 1), ("UsersLogin", "dana"), ("uuid", "PHONE-DANA-0001"), ("AccountID", 1001),
-                ("TrainingUserid", 1), ("UsersEmail", "dana.reyes@acme.example"));
+                ("TrainingUserid", 1), ("UsersEmail", "dana.reyes@acme.test"));
             Assert.True(await PhonePlatform.WaitUntil(() => Location() == "//toolboxtalks"), Location());
             return app;
         }

@@ -28,10 +28,10 @@ namespace SafetyTraining.Tests
             await Wait(() => !training.IsBusy && training.PdfFileToShow != "" && PdfText(training.PdfFileToShow).Contains("Inspección del arnés"));
 
             await PhonePlatform.Run(() => training.EmailMaterialCommand.ExecuteAsync());
-            Assert.True(await AppStart.AlertShown("Email Training Material? | This training material will be emailed to dana.reyes@acme.example. -> Email"));
-            Assert.True(await AppStart.AlertShown("The requested training material has been emailed to dana.reyes@acme.example."));
+            Assert.True(await AppStart.AlertShown("Email Training Material? | This training material will be emailed to dana.reyes@acme.test. -> Email"));
+            Assert.True(await AppStart.AlertShown("The requested training material has been emailed to dana.reyes@acme.test."));
             var mail = (await AppStart.Outbox()).Single();
-            Assert.Equal("dana.reyes@acme.example", (string)mail["to"]);
+            Assert.Equal("dana.reyes@acme.test", (string)mail["to"]);
             Assert.Contains("tbt_2_es.pdf", (string)mail["body"]);
 
             // The service no longer knows this phone: "Invalid UUID" sends the person to sign in.
@@ -163,7 +163,7 @@ namespace SafetyTraining.Tests
             AppStart.ReseedService();
             var (_, vm) = await OpenMeeting(103);
             var email = vm.Email;
-            Assert.Equal(("dana.reyes@acme.example", "", false), (email.ToEmail, email.Cc1Email, email.IsCc1Selected));
+            Assert.Equal(("dana.reyes@acme.test", "", false), (email.ToEmail, email.Cc1Email, email.IsCc1Selected));
 
             PhonePlatform.Invoke(() => { email.ToEmail = "dana@example.com"; email.Cc1Email = "not-an-address"; });
             await PhonePlatform.Run(() => email.EmailCommand.ExecuteAsync());

@@ -147,10 +147,10 @@ namespace SafetyTraining.Tests
             await PhonePlatform.Run(() => form.ResetPasswordCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("Please enter your email."));
 
-            PhonePlatform.Invoke(() => form.Username = "holly.birch@birch.example");
+            PhonePlatform.Invoke(() => form.Username = "holly.birch@birch.test");
             await PhonePlatform.Run(() => form.ResetPasswordCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("An email has been sent to you."));
-            Assert.Contains(await AppStart.Outbox(), m => (string)m["to"] == "holly.birch@birch.example" && (string)m["subject"] == "Reset your password");
+            Assert.Contains(await AppStart.Outbox(), m => (string)m["to"] == "holly.birch@birch.test" && (string)m["subject"] == "Reset your password");
         }
 
         [Fact]
@@ -170,7 +170,7 @@ namespace SafetyTraining.Tests
             void Tap(string text) => PhonePlatform.Invoke(() => ((IButtonController)Find<Button>(page, b => b.Text == text)).SendClicked());
 
             foreach (var (email, alert) in new[] { ("", "Please enter your email."), ("nobody@nowhere.test", "could not be found."),
-                ("vera@vance.test", "A verification email has been sent."), ("dana.reyes@acme.example", "An email has been sent.") })
+                ("vera@vance.test", "A verification email has been sent."), ("dana.reyes@acme.test", "An email has been sent.") })
             {
                 PhonePlatform.Invoke(() => page.FindByName<Entry>("EmailEntry").Text = email);
                 Tap("Email My Credentials");
@@ -178,7 +178,7 @@ namespace SafetyTraining.Tests
             }
             var mails = await AppStart.Outbox();
             Assert.Contains(mails, m => (string)m["to"] == "vera@vance.test" && (string)m["subject"] == "Verify your account");
-            Assert.Contains(mails, m => (string)m["to"] == "dana.reyes@acme.example" && (string)m["subject"] == "Your login credentials");
+            Assert.Contains(mails, m => (string)m["to"] == "dana.reyes@acme.test" && (string)m["subject"] == "Your login credentials");
 
             Tap("Email Support");
             Assert.True(await PhonePlatform.WaitUntil(() => Email.Drafts.Any(d => d.To.Contains("support@helpdesk.example"))));
