@@ -144,12 +144,11 @@ namespace Quararel.Xamarin.Controls
                 propertyChanged: RowHeightPropertyChanged);
 
         /// <summary>
-        /// This sets CalculatedListHeight to a single row's height and ignores VisibleItemCount, so
-        /// a later RowHeight change replaces any height computed from the count.
+        /// The list's height follows the new row height times VisibleItemCount.
         /// </summary>
         private static void RowHeightPropertyChanged(BindableObject bindableObject, object oldValue, object newValue)
         {
-            (bindableObject as DropDownList).CalculatedListHeight = (int)newValue;
+            (bindableObject as DropDownList).CalculatedListHeight = (int)newValue * (int)(bindableObject as DropDownList).VisibleItemCount;
             Console.WriteLine($"RowHeightPropertyChanged...{nameof(newValue)}={newValue}, and CalcList={(int)newValue}");
         }
         #endregion RowHeightProperty

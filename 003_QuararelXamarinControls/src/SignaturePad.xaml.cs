@@ -126,9 +126,9 @@ defaultBindingMode: BindingMode.OneWayToSource);
         private void Clear()
         {
             SFSig.Clear();
-            // Clearing ImageSource also sets ShowImage to false via its change callback, bringing
-            // the drawing area back.
-            ImageSource = null;
+            // Dropping ImageBytes clears ImageSource, which sets ShowImage to false via its change
+            // callback, bringing the drawing area back.
+            ImageBytes = null;
             UpdateCanExecuteOnCommands();
             OnSignatureCleared();
         }
