@@ -47,7 +47,8 @@ namespace SafetyTraining.Tests
             var pad = PhonePlatform.Invoke(() => new SignaturePad());
             PhonePlatform.Invoke(() =>
             {
-                pad.FindByName<SfSignaturePad>("SFSig").AddStroke(new[] { new Point(10, 10), new Point(200, 60) });
+                // Drawn past the 320 x 90 pad: the accepted image is still SignatureWidth x SignatureHeight.
+                pad.FindByName<SfSignaturePad>("SFSig").AddStroke(new[] { new Point(10, 10), new Point(480, 120) });
                 pad.AcceptCommand.Execute(null);
             });
 
