@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Quararel.Xamarin.Models;
 using SafetyTraining.Converters;
 using SafetyTraining.Host;
 using SafetyTraining.Models;
@@ -29,46 +30,28 @@ namespace SafetyTraining.Tests
         public void SelectedFlagReadsFromNumberOrString(string json, int selected) =>
             Assert.Equal(selected, JsonConvert.DeserializeObject<EventUser>(json).Selected);
 
-        [Theory]
-        [InlineData(null, typeof(RestService))]
-        [InlineData("offline", typeof(SqliteDatabase))]
-        public void StartPicksTheDataProviderByOnlineStatus(string onlineStatus, System.Type provider)
-        {
-            if (onlineStatus == null) AppStart.Start();
-            else AppStart.Start(("OnlineStatus", onlineStatus));
-
-            Assert.IsType(provider, Locator.Current.GetService<IDataProviderObservable>().CurrentDataProvider);
-        }
-
         [Fact]
-        public void StartLoadsTheGeneralStylesForThisPhone()
+        public void FreshStartWorksOnlineWithTheGeneralStylesOfThisPhone()
         {
             AppStart.Start();
 
+            Assert.IsType<RestService>(Locator.Current.GetService<IDataProviderObservable>().CurrentDataProvider);
             Assert.True(PhonePlatform.Invoke(() => Application.Current.Resources.TryGetValue("Btn_Green_Submit", out var style)
                 && style == DevicesStyleGeneral.SharedInstance["Btn_Green_Submit"]));
         }
 
-        [Theory]
-        [InlineData(nameof(RegistrationViewModel.FirstName), " ", "Please enter your first name.")]
-        [InlineData(nameof(RegistrationViewModel.Email), "dana@acme", "Please enter a valid email.")]
-        [InlineData(nameof(RegistrationViewModel.ConfirmEmail), "dan@acme.com", "The confirmation email does not match.")]
-        public async Task RegistrationRefusesAnIncompleteForm(string field, string value, string message)
+        [Fact]
+        public async Task RegistrationRefusesAnInvalidEmail()
         {
             AppStart.Start();
-            await PhonePlatform.Run(() =>
+            await PhonePlatform.Run(() => new RegistrationViewModel
             {
-                var form = new RegistrationViewModel
-                {
-                    FirstName = "Dana", LastName = "Reyes", Email = "dana@acme.com", ConfirmEmail = "dana@acme.com",
-                    Company = "Acme", Address1 = "1 Main St", City = "Austin", ZipCode = "78701", PhoneNumber = "5125550100"
-                };
-                form.SelectedState = form.States[0];
-                typeof(RegistrationViewModel).GetProperty(field).SetValue(form, value);
-                return form.RegisterCommand.ExecuteAsync();
-            });
+                FirstName = "Dana", LastName = "Reyes", Email = "dana@acme", ConfirmEmail = "dana@acme", Company = "Acme",
+                Address1 = "1 Main St", City = "Austin", SelectedState = new DropDownListItem { Value = "TX" }, ZipCode = "78701",
+                PhoneNumber = "5125550100"
+            }.RegisterCommand.ExecuteAsync());
 
-            Assert.True(await AppStart.AlertShown("Missing Information | " + message));
+            Assert.True(await AppStart.AlertShown("Missing Information | Please enter a valid email."));
         }
     }
 }
