@@ -166,7 +166,7 @@ namespace SafetyTraining.ViewModels
         }
 
         /// <summary>
-        /// Opens the meeting's training PDF; a path without an address is taken from the service.
+        /// Opens the meeting's training PDF at the address the service gives.
         /// </summary>
         private async Task OpenAttachmentUrl(TrainingEvent meeting)
         {
@@ -176,10 +176,9 @@ namespace SafetyTraining.ViewModels
                 return;
             }
 
-            var url = meeting.FileName.StartsWith("http") ? meeting.FileName : _RestService.GetPhotoUrl(meeting.FileName);
             try
             {
-                await Launcher.OpenAsync(new Uri(url));
+                await Launcher.OpenAsync(new Uri(meeting.FileName));
             }
             catch
             {
