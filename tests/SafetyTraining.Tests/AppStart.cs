@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -144,6 +145,13 @@ namespace SafetyTraining.Tests
             using var http = new HttpClient();
             return JArray.Parse(await http.GetStringAsync(ServerUrl + "outbox"));
         }
+
+        /// <summary>The element and every element below it, in tree order.</summary>
+        public static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        /// <summary>The first element of the type (that matches) at or below the element, else null.</summary>
+        public static T Find<T>(Element element, Func<T, bool> match = null) where T : Element =>
+            PhonePlatform.Invoke(() => All(element).OfType<T>().FirstOrDefault(x => match == null || match(x)));
 
         /// <summary>Goes to the Shell route and returns the view model of the page shown there.</summary>
         public static async Task<T> Open<T>(string route)

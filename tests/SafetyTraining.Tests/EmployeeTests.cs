@@ -62,8 +62,6 @@ namespace SafetyTraining.Tests
             Assert.Equal(8, vm.Users.Count);
         }
 
-        static IEnumerable<Element> All(Element e) => ((IElementController)e).LogicalChildren.SelectMany(All).Prepend(e);
-
         /// <summary>Taps the drop-down's arrow, then the item with the text, as a person would.</summary>
         static void Choose(DropDownList list, string text) => PhonePlatform.Invoke(() =>
         {
@@ -81,7 +79,7 @@ namespace SafetyTraining.Tests
             await AppStart.StartSignedIn();
             var vm = await AppStart.Open<TrainingTrackingViewModel>("//employeetraining");
             Assert.True(await PhonePlatform.WaitUntil(() => vm.Employees.Count == 9 && vm.EmployeeGroups.Count == 4));
-            var lists = PhonePlatform.Invoke(() => All(AppStart.CurrentPage()).OfType<DropDownList>().ToList());
+            var lists = PhonePlatform.Invoke(() => AppStart.All(AppStart.CurrentPage()).OfType<DropDownList>().ToList());
             async Task<string> Search()
             {
                 await PhonePlatform.Run(() => vm.SearchCommand.ExecuteAsync());

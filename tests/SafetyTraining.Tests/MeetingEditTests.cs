@@ -10,6 +10,7 @@ using Syncfusion.XForms.SignaturePad;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
+using static SafetyTraining.Tests.AppStart;
 using static SafetyTraining.Tests.MeetingTests;
 
 namespace SafetyTraining.Tests

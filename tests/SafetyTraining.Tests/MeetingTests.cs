@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using static SafetyTraining.Tests.AppStart;
 using System.Text;
 using System.Threading.Tasks;
 using Quararel.Xamarin.Controls;
@@ -17,11 +18,6 @@ namespace SafetyTraining.Tests
 {
     public class MeetingTests
     {
-        internal static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
-        internal static T Find<T>(Page page, System.Func<T, bool> match = null) where T : Element =>
-            PhonePlatform.Invoke(() => All(page).OfType<T>().First(x => match == null || match(x)));
-
         /// <summary>A tap on the button showing the text (its command runs when it is enabled).</summary>
         internal static void Tap(Page page, string text) =>
             PhonePlatform.Invoke(() => ((IButtonController)All(page).OfType<Button>().First(b => b.Text == text)).SendClicked());

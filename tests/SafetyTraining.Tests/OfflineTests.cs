@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using static SafetyTraining.Tests.AppStart;
 using System.Threading.Tasks;
 using Quararel.Xamarin.Controls;
 using SafetyTraining.Host;
@@ -17,9 +18,6 @@ namespace SafetyTraining.Tests
 {
     public class OfflineTests
     {
-        static T Find<T>(Element e) where T : Element =>
-            e as T ?? ((IElementController)e).LogicalChildren.Select(Find<T>).FirstOrDefault(x => x != null);
-
         static async Task WorkOnline(bool online)
         {
             await AppStart.Open<SettingsViewModel>("//settings");

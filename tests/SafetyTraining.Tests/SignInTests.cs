@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static SafetyTraining.Tests.AppStart;
 using System.Net.Http;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -20,10 +21,6 @@ namespace SafetyTraining.Tests
     public class SignInTests
     {
         static readonly string[] _FullMenu = { "Settings", "Toolbox Talks", "Training Tracking", "Manage Users", "Safety Docs" };
-
-        static T Find<T>(Element element, Func<T, bool> match = null) where T : Element =>
-            element is T found && (match == null || match(found)) ? found
-            : ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(x => x != null);
 
         /// <summary>The sign-in form's view model on the page shown (LoginPage, or the Settings page's Account tab).</summary>
         static LoginViewModel LoginForm() => PhonePlatform.Invoke(() => (LoginViewModel)Find<LoginContent>(AppStart.CurrentPage()).BindingContext);
