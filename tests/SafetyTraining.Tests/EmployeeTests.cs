@@ -42,13 +42,13 @@ namespace SafetyTraining.Tests
             Assert.Contains("Gina Lopez 2", Names(vm));
             Assert.False(vm.IsEditing);
 
-            // Editing shows the stored groups and keeps them.
+            // Editing shows the stored groups and saves the changed ones.
             PhonePlatform.Invoke(() => vm.SelectedUser = vm.Users.First(u => u.FirstName == "Carl"));
             Assert.True(await PhonePlatform.WaitUntil(() => vm.IsEditing && vm.UserGroups.Count == 3));
             Assert.Equal(new[] { true, true, false }, PhonePlatform.Invoke(() => vm.UserGroups.Select(g => g.IsChecked).ToArray()));
-            PhonePlatform.Invoke(() => vm.SelectedUserFirstName = "Carlos");
+            PhonePlatform.Invoke(() => { vm.SelectedUserFirstName = "Carlos"; vm.UserGroups[0].IsChecked = false; vm.UserGroups[2].IsChecked = true; });
             await PhonePlatform.Run(() => vm.SaveCommand.ExecuteAsync());
-            Assert.Contains("Carlos Nguyen 1,2", Names(vm));
+            Assert.Contains("Carlos Nguyen 2,3", Names(vm));
 
             // Delete asks first; "No" keeps the employee.
             PhonePlatform.Invoke(() => vm.SelectedUser = vm.Users.First(u => u.FirstName == "Carlos"));

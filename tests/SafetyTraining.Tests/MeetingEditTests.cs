@@ -65,6 +65,16 @@ namespace SafetyTraining.Tests
             Tap(page, "Save Attendance");
             Assert.True(await AppStart.AlertShown("Attendance has been saved!"));
             await Wait(() => string.Join("|", vm.Signatures.Signatures.Select(s => s.LastName)) == "Brooks|Diaz|Moore|Ortiz");
+
+            // Past 250 invited employees the label tells that some are hidden.
+            Assert.True(await PhonePlatform.Run(async () =>
+            {
+                for (var i = 0; i < 245; i++) await new RestService().Save(new TrainingUser { TrainingUserId = "0", FirstName = "Crew", LastName = $"Member {i}", UserGroups = "1" });
+                return true;
+            }));
+            await PhonePlatform.Run(() => Shell.Current.Navigation.PopToRootAsync());
+            (_, vm) = await OpenMeeting(102, signIn: false);
+            Assert.Equal("Showing 250 of 251 Employees", vm.Users.DisplayedCountLabel);
         }
 
         [Fact]
@@ -72,7 +82,8 @@ namespace SafetyTraining.Tests
         {
             AppStart.ReseedService();
             var (page, vm) = await OpenMeeting(102);
-            string Icon(string name) => PhonePlatform.Invoke(() => ((FileImageSource)Find<Image>(page, i => (i.BindingContext as EventUser)?.LastName == name).Source).File);
+            // Null while Save reloads the list and the row is missing.
+            string Icon(string name) => PhonePlatform.Invoke(() => ((FileImageSource)Find<Image>(page, i => (i.BindingContext as EventUser)?.LastName == name)?.Source)?.File);
             async Task<Page> Choose(string name)
             {
                 PhonePlatform.Invoke(() =>
@@ -178,6 +189,7 @@ namespace SafetyTraining.Tests
 
             // The next report starts with the CC whose Save was ticked, and only that one.
             await PhonePlatform.Run(() => Shell.Current.Navigation.PopAsync());
+            await PhonePlatform.Run(() => Shell.Current.Navigation.PopToRootAsync());
             (_, vm) = await OpenMeeting(102, signIn: false);
             Assert.Equal(("safety.lead@example.com", true, ""), (vm.Email.Cc1Email, vm.Email.IsCc1Selected, vm.Email.Cc2Email));
         }

@@ -5,6 +5,7 @@ using static SafetyTraining.Tests.AppStart;
 using System.Threading.Tasks;
 using Quararel.Xamarin.Controls;
 using SafetyTraining.Host;
+using SafetyTraining.Models;
 using SafetyTraining.Services;
 using SafetyTraining.ViewModels;
 using SafetyTraining.Views;
@@ -28,8 +29,10 @@ namespace SafetyTraining.Tests
         static async Task<EditViewModel> OpenMeeting()
         {
             var list = await AppStart.Open<MeetingsListViewModel>("//toolboxtalks");
-            Assert.True(await PhonePlatform.WaitUntil(() => list.Meetings.Count == 1));
-            PhonePlatform.Invoke(() => list.SelectedMeeting = list.Meetings[0]);
+            Assert.True(await PhonePlatform.WaitUntil(() => list.Meetings.Count == 2));
+            // Newest first by the date, not by its "MM-dd-yyyy" text.
+            Assert.Equal("01-08-2027 12-22-2025", PhonePlatform.Invoke(() => string.Join(" ", list.Meetings.Select(m => m.MeetingDate))));
+            PhonePlatform.Invoke(() => list.SelectedMeeting = list.Meetings[1]);
             Assert.True(await AppStart.ScreenIs<EditPage>());
             var edit = PhonePlatform.Invoke(() => (EditViewModel)AppStart.CurrentPage().BindingContext);
             Assert.True(await PhonePlatform.WaitUntil(() => edit.Users.DisplayedUsers.Count == 4 && edit.Photo.IsSaved));
@@ -41,13 +44,17 @@ namespace SafetyTraining.Tests
         {
             AppStart.ReseedService();
             await AppStart.StartSignedIn();
+            // A later meeting for the same crew is downloaded first, so its attendee rows come first.
+            Assert.True(await PhonePlatform.Run(() => new RestService().SaveEvent(new TrainingEvent { Title = "Ladder Safety Refresher", Description = "", MeetingDate = "01-08-2027",
+                Location = "", Project = "", Notes = "" }, new List<string> { "1" })));
             var settings = await AppStart.Open<SettingsViewModel>("//settings");
             var progress = new List<string>();
             settings.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(settings.BusyMessage)) progress.Add(settings.BusyMessage); };
             PhonePlatform.Invoke(() => settings.IsDownloadTabSelected = true);
             await PhonePlatform.Run(() => settings.SaveMeetingsOfflineCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("Your scheduled meetings have been saved to this device."));
-            Assert.Equal(new[] { "Clearing Local Data...", "Downloading files for Ladder Safety Basics", "Downloading attendees...", "Download Complete.", "" }, progress);
+            Assert.Equal(new[] { "Clearing Local Data...", "Downloading files for Ladder Safety Refresher", "Downloading attendees...",
+                "Downloading files for Ladder Safety Basics", "Downloading attendees...", "Download Complete.", "" }, progress);
             Assert.Equal(2, Directory.GetFiles(PhonePlatform.DataFolder, "pdf_*.pdf").Length);
 
             // Offline, the meeting opens from the local database with its attendees; what is saved stays there.
@@ -70,6 +77,8 @@ namespace SafetyTraining.Tests
             Assert.True(await PhonePlatform.WaitUntil(() => edit.Photo.UploadCommand.CanExecute(null)));
             await PhonePlatform.Run(() => edit.Photo.UploadCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("The photo has been saved."));
+            PhonePlatform.Invoke(() => edit.Settings.NewNotes = "Bring ladders");
+            await PhonePlatform.Run(() => edit.Settings.UpdateCommand.ExecuteAsync());
 
             await PhonePlatform.Run(() => Shell.Current.Navigation.PopToRootAsync());
             edit = await OpenMeeting();
@@ -79,11 +88,11 @@ namespace SafetyTraining.Tests
             Assert.NotNull(edit.Signatures.SelectedSignatureBytes);
             await PhonePlatform.Run(() => Shell.Current.Navigation.PopToRootAsync());
 
-            // Back online, the Sync tab lists the offline meeting and uploads it.
+            // Back online, the Sync tab lists the offline meetings and uploads the chosen one.
             await WorkOnline(true);
             settings = await AppStart.Open<SettingsViewModel>("//settings");
-            Assert.True(await PhonePlatform.WaitUntil(() => settings.Meetings.Count == 1));
-            PhonePlatform.Invoke(() => settings.SelectedMeeting = settings.Meetings[0]);
+            Assert.True(await PhonePlatform.WaitUntil(() => settings.Meetings.Count == 2));
+            PhonePlatform.Invoke(() => settings.SelectedMeeting = settings.Meetings.Single(m => m.Value == "101"));
             await PhonePlatform.Run(() => settings.SyncMeetingCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("'Ladder Safety Basics' has been synced to the cloud."));
             var service = new RestService(Locator.Current.GetService<IVariables>());

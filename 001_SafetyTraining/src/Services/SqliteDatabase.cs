@@ -3,6 +3,7 @@ using SQLite;
 using SafetyTraining.Services;
 using SafetyTraining.Models;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -154,7 +155,8 @@ namespace SafetyTraining.Services
         /// </summary>
         public async Task<List<TrainingEvent>> GetTrainingEvents(bool includeUnsent)
         {
-            var data = await _Connection.Table<TrainingEvent>().OrderByDescending(x => x.MeetingDate).ToListAsync();
+            var data = (await _Connection.Table<TrainingEvent>().ToListAsync())
+                .OrderByDescending(x => DateTime.ParseExact(x.MeetingDate, "MM-dd-yyyy", CultureInfo.InvariantCulture)).ToList();
             data.ForEach(x =>
             {
                 x.FileName = _FileManager.ConvertToFullPath(x.FileName);
@@ -221,9 +223,7 @@ namespace SafetyTraining.Services
 
         public async Task<bool> SaveSignature(int trainingEventId, int userId, byte[] signature)
         {
-            // Looks the user up by TrainingUserId alone, so the first matching row is used
-            // whichever event it belongs to.
-            var user = await _Connection.Table<EventUser>().FirstOrDefaultAsync(x => x.TrainingUserId == userId);
+            var user = await _Connection.Table<EventUser>().FirstOrDefaultAsync(x => x.TrainingEventId == trainingEventId && x.TrainingUserId == userId);
             if (user == null)
             {
                 return false;
@@ -234,7 +234,7 @@ namespace SafetyTraining.Services
 
         public async Task<bool> DeleteSignature(int trainingEventId, int userId)
         {
-            var user = await _Connection.Table<EventUser>().FirstOrDefaultAsync(x => x.TrainingUserId == userId);
+            var user = await _Connection.Table<EventUser>().FirstOrDefaultAsync(x => x.TrainingEventId == trainingEventId && x.TrainingUserId == userId);
             if (user == null)
             {
                 return false;
@@ -268,6 +268,9 @@ namespace SafetyTraining.Services
 
         public async Task<bool> SaveEvent(TrainingEvent trainingEvent, List<string> employeeGroups)
         {
+            // Keeps the stored photo, as saving the details online never touches it.
+            var stored = await _Connection.FindAsync<TrainingEvent>(trainingEvent.TrainingEventId);
+            trainingEvent.PictureFile = stored?.PictureFile ?? trainingEvent.PictureFile;
             return await _Connection.InsertOrReplaceAsync(trainingEvent) == 1;
         }
 

@@ -235,12 +235,7 @@ namespace SafetyTraining.ViewModels
 				SelectedUser.FirstName = SelectedUserFirstName;
 				SelectedUser.LastName = SelectedUserLastName;
 
-				// Group membership is only written for new users; edits keep the user's existing
-				// UserGroups value.
-				if (SelectedUser.TrainingUserId == "0")
-				{
-					SelectedUser.UserGroups = CreateSelectedUserGroupsList();
-				}
+				SelectedUser.UserGroups = CreateSelectedUserGroupsList();
 
 				if (!await TryToSaveUserInRestService())
 				{
@@ -308,8 +303,7 @@ namespace SafetyTraining.ViewModels
 				errors.AppendLine("Please enter a last name.");
 			}
 
-			// Only new users must have at least one group, matching Save, which only sends groups
-			// for them.
+			// Only new users must have at least one group.
 			if (SelectedUser.TrainingUserId == "0")
 			{
 				if (!UserGroups.Any(x => x.IsChecked))

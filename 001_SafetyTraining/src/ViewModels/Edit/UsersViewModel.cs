@@ -192,7 +192,7 @@ namespace SafetyTraining.ViewModels.Edit
                     this.NonDisplayedUsers.Add(listItem);
                 }
 
-                if (this.DisplayedUsers.Count <= 250)
+                if (this.DisplayedUsers.Count < 250)
                 {
                     this.DisplayedCountLabel = $"Showing {this.DisplayedUsers.Count} of {this.DisplayedUsers.Count} Employees";
                 }
