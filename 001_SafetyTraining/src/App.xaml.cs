@@ -123,11 +123,10 @@ namespace SafetyTraining
             var displayInfo = DeviceDisplay.MainDisplayInfo;
             var width = (int)displayInfo.Width;
             var height = (int)displayInfo.Height;
-            var density = (int)displayInfo.Density;
+            var density = displayInfo.Density;
 
-            // Integer division, and density is truncated first, so a 1080x2340 screen at density 3
-            // gives 360x780 and is not small. A density below 1 becomes 0 and throws
-            // DivideByZeroException.
+            // Divided by the exact density, so a 1080x2340 screen at density 3 gives 360x780 and is
+            // not small, while 1080x1920 at 2.625 gives about 411x731 and is.
             var deviceWidth = width / density;
             var deviceHeight = height / density;
 

@@ -77,7 +77,7 @@ namespace SafetyTraining
         }
         public async Task GetMenuHttp()
         {
-            List<Models.MenuItem> menuObj = new List<Models.MenuItem>();
+            List<Models.MenuItem> menuObj = null;
             try
             {
                  menuObj = await _RestService.GetMenuAsync();
@@ -89,18 +89,19 @@ namespace SafetyTraining
             }
            
 
-            // If the request failed, menuObj is still empty, so the stored menu is deleted and
-            // nothing replaces it. ReLoadMenuFromDB then finds no rows and keeps the flyout
-            // already shown.
-            if ((await _MenuItemDatabase.GetAllMenuItems()).Count > 0)
+            // If the request failed, menuObj is null and the stored menu stays for the reload.
+            if (menuObj != null)
             {
-                await _MenuItemDatabase.DeleteAllMenuItems();
-            }
+                if ((await _MenuItemDatabase.GetAllMenuItems()).Count > 0)
+                {
+                    await _MenuItemDatabase.DeleteAllMenuItems();
+                }
 
-            foreach (Models.MenuItem menuItem in menuObj)
-            {
-                await _MenuItemDatabase.Save(menuItem);
+                foreach (Models.MenuItem menuItem in menuObj)
+                {
+                    await _MenuItemDatabase.Save(menuItem);
 
+                }
             }
             await ReLoadMenuFromDB();
             // This runs after the reload so that the toolboxtalks route exists when navigation
@@ -268,6 +269,8 @@ namespace SafetyTraining
                                 route = "docs";
                                 icon = "icon_feed.png";
                                 break;
+                            default:
+                                continue;
                         }
 
                         FlyoutItem flyoutItem = new FlyoutItem();

@@ -15,7 +15,8 @@ namespace SafetyTraining
         {
             Add("Primary", Color.FromHex("#0A9C4A"));
             Add("EntryDefaultColor", Color.FromHex("#000000"));
-            Add("PrimaryFont", (Font)new FontTypeConverter().ConvertFromInvariantString("Arial"));
+            // A family name, as the FontFamily setters and RegistrationPage's style take it.
+            Add("PrimaryFont", "Arial");
 
             Add("HeaderStackLayout", new Style(typeof(StackLayout))
             {
@@ -216,7 +217,6 @@ namespace SafetyTraining
                 style.Setters.Add(CreateSetter(Button.BorderWidthProperty, 2d));
             }
             style.Setters.Add(CreateSetter(View.MarginProperty, new Thickness(10, 10, 10, 0)));
-            style.Setters.Add(CreateSetter(Button.CornerRadiusProperty, 20));
             style.Setters.Add(CreateSetter(Button.FontAttributesProperty, FontAttributes.Bold));
             style.Setters.Add(CreateSetter(View.HorizontalOptionsProperty, LayoutOptions.Center));
             style.Setters.Add(CreateSetter(Button.TextColorProperty, textColor));

@@ -15,7 +15,8 @@ namespace SafetyTraining
         {
             Add("Primary", Color.FromHex("#0A9C4A"));
             Add("EntryDefaultColor", Color.Black);
-            Add("PrimaryFont", new FontTypeConverter().ConvertFromInvariantString("Arial"));
+            // A family name, as the FontFamily setters and RegistrationPage's style take it.
+            Add("PrimaryFont", "Arial");
 
             Add("HeaderStackLayout", CreateStyle(typeof(StackLayout),
                 Set(VisualElement.BackgroundColorProperty, Color.FromHex("#4A4A4A"))));
@@ -37,7 +38,6 @@ namespace SafetyTraining
                 Set(Button.CornerRadiusProperty, Idiom(20, 40)),
                 Set(Button.FontSizeProperty, Idiom(16d, 24d)),
                 Set(View.MarginProperty, new Thickness(10, 10, 10, 0)),
-                Set(Button.CornerRadiusProperty, 20),
                 Set(Button.FontAttributesProperty, FontAttributes.Bold),
                 Set(View.HorizontalOptionsProperty, LayoutOptions.Center),
                 Set(Button.TextColorProperty, Color.White),
@@ -49,7 +49,6 @@ namespace SafetyTraining
                 Set(Button.CornerRadiusProperty, Idiom(20, 40)),
                 Set(Button.FontSizeProperty, Idiom(16d, 24d)),
                 Set(View.MarginProperty, new Thickness(10, 10, 10, 0)),
-                Set(Button.CornerRadiusProperty, 20),
                 Set(Button.FontAttributesProperty, FontAttributes.Bold),
                 Set(View.HorizontalOptionsProperty, LayoutOptions.Center),
                 Set(Button.TextColorProperty, Color.White),
@@ -63,7 +62,6 @@ namespace SafetyTraining
                 Set(Button.BorderColorProperty, Color.Black),
                 Set(Button.BorderWidthProperty, 2d),
                 Set(View.MarginProperty, new Thickness(10, 10, 10, 0)),
-                Set(Button.CornerRadiusProperty, 20),
                 Set(Button.FontAttributesProperty, FontAttributes.Bold),
                 Set(View.HorizontalOptionsProperty, LayoutOptions.Center),
                 Set(Button.TextColorProperty, Color.White),
@@ -77,7 +75,6 @@ namespace SafetyTraining
                 Set(Button.BorderColorProperty, Color.Black),
                 Set(Button.BorderWidthProperty, 2d),
                 Set(View.MarginProperty, new Thickness(10, 10, 10, 0)),
-                Set(Button.CornerRadiusProperty, 20),
                 Set(Button.FontAttributesProperty, FontAttributes.Bold),
                 Set(View.HorizontalOptionsProperty, LayoutOptions.Center),
                 Set(Button.TextColorProperty, Color.Black),
@@ -91,7 +88,6 @@ namespace SafetyTraining
                 Set(Button.BorderColorProperty, Color.Black),
                 Set(Button.BorderWidthProperty, 2d),
                 Set(View.MarginProperty, new Thickness(10, 10, 10, 0)),
-                Set(Button.CornerRadiusProperty, 20),
                 Set(Button.FontAttributesProperty, FontAttributes.Bold),
                 Set(View.HorizontalOptionsProperty, LayoutOptions.Center),
                 Set(Button.TextColorProperty, Color.Black),
@@ -105,7 +101,6 @@ namespace SafetyTraining
                 Set(Button.BorderColorProperty, Color.Black),
                 Set(Button.BorderWidthProperty, 2d),
                 Set(View.MarginProperty, new Thickness(10, 10, 10, 0)),
-                Set(Button.CornerRadiusProperty, 20),
                 Set(Button.FontAttributesProperty, FontAttributes.Bold),
                 Set(View.HorizontalOptionsProperty, LayoutOptions.Center),
                 Set(Button.TextColorProperty, Color.Black),

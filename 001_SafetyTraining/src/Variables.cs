@@ -4,8 +4,9 @@ using Xamarin.Essentials;
 namespace SafetyTraining
 {
     /// <summary>
-    /// Keeps each setting in Xamarin.Essentials Preferences, so values outlive app restarts; every
-    /// getter reads storage and every setter writes it at once.
+    /// Keeps each setting in Xamarin.Essentials Preferences, and the pass code and tokens in its
+    /// SecureStorage, so values outlive app restarts; every getter reads storage and every setter
+    /// writes it at once.
     /// </summary>
     public class Variables : IVariables
     {
@@ -109,8 +110,8 @@ namespace SafetyTraining
 
         public string PassCode
         {
-            get => Preferences.Get(_PassCode, "");
-            set => Preferences.Set(_PassCode, value);
+            get => SecureStorage.GetAsync(_PassCode).Result ?? "";
+            set => SecureStorage.SetAsync(_PassCode, value ?? "").Wait();
         }
 
         public string UsersEmail
@@ -154,14 +155,14 @@ namespace SafetyTraining
 
         public string AccessToken
         {
-            get => Preferences.Get(_AccessToken, "");
-            set => Preferences.Set(_AccessToken, value);
+            get => SecureStorage.GetAsync(_AccessToken).Result ?? "";
+            set => SecureStorage.SetAsync(_AccessToken, value ?? "").Wait();
         }
 
         public string RefreshToken
         {
-            get => Preferences.Get(_RefreshToken, "");
-            set => Preferences.Set(_RefreshToken, value);
+            get => SecureStorage.GetAsync(_RefreshToken).Result ?? "";
+            set => SecureStorage.SetAsync(_RefreshToken, value ?? "").Wait();
         }
 
         public string OnlineStatus

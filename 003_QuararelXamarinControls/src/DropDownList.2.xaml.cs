@@ -63,9 +63,8 @@ namespace Quararel.Xamarin.Controls
                 propertyChanged: ItemFontSizePhonePropertyChanged);
 
         /// <summary>
-        /// The callback runs only when the value actually changes, so leaving ItemFontSizePhone
-        /// unset, or setting it to 18.0, never copies it into ItemFontSize. On phones ItemFontSize
-        /// then keeps its own default of 28.0.
+        /// The callback runs only when the value actually changes; while ItemFontSizePhone is left
+        /// unset, ItemFontSize's default reads it on phones.
         /// </summary>
         private static void ItemFontSizePhonePropertyChanged(BindableObject bindableObject, object oldValue, object newValue)
         {
@@ -83,7 +82,7 @@ namespace Quararel.Xamarin.Controls
 
         /// <summary>
         /// This only applies on tablets, and like the phone callback it never fires for the default
-        /// value.
+        /// value, which ItemFontSize's default reads on tablets.
         /// </summary>
         private static void ItemFontSizeTabletPropertyChanged(BindableObject bindableObject, object oldValue, object newValue)
         {
@@ -96,7 +95,7 @@ namespace Quararel.Xamarin.Controls
 
         public static readonly BindableProperty ItemFontSizeProperty =
             BindableProperty.Create(nameof(ItemFontSize), typeof(double), typeof(DropDownList), 28.0,
-                BindingMode.OneWay);
+                BindingMode.OneWay, defaultValueCreator: b => Device.Idiom == TargetIdiom.Phone ? (b as DropDownList).ItemFontSizePhone : (b as DropDownList).ItemFontSizeTablet);
         #endregion ItemFontSizeProperty
 
         #region ItemMaxLinesProperty

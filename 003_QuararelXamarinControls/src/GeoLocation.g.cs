@@ -36,7 +36,7 @@ namespace Quararel.Xamarin.Controls
             global::Xamarin.Forms.BindableProperty.Create(
                 "MapUrl", 
                 typeof(string), 
-                typeof(global::Xamarin.Essentials.Geolocation), 
+                typeof(global::Quararel.Xamarin.Controls.GeoLocation), 
                 default(string), 
                 propertyChanged: MapUrlPropertyChanged);
         

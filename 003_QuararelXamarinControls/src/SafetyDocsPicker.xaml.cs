@@ -44,8 +44,8 @@ namespace Quararel.Xamarin.Controls
 
 		async void AddButton_Clicked(object sender, EventArgs e)
 		{
-			// Any result, including null, replaces the bound selection.
-			SelectedDocument = await SelectSafetyDoc();
+			// Backing out gives null, which keeps the bound selection.
+			SelectedDocument = await SelectSafetyDoc() ?? SelectedDocument;
 		}
 
 		void Clear()

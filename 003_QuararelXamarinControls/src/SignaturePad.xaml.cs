@@ -59,11 +59,8 @@ namespace Quararel.Xamarin.Controls
             else
             {
                 var bytes = (byte[])newValue;
-                var stream = new MemoryStream(bytes);
-                // The stream is created once and captured, so the factory returns the same
-                // already-read stream if the image source asks for it a second time; each
-                // assignment of ImageBytes builds a fresh one.
-                c.ImageSource = ImageSource.FromStream(() => stream);
+                // Each request of the image source gets a fresh stream over the bytes.
+                c.ImageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
             }
         }
 
@@ -174,7 +171,7 @@ defaultBindingMode: BindingMode.OneWayToSource);
                 {
                     using SkiaSharp.SKBitmap bmp = await imageSource.GetSKBitmapAsync();
                     SkiaSharp.SKImageInfo info = new SkiaSharp.SKImageInfo(SignatureWidth, SignatureHeight);
-                    SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint() { IsAntialias = true, FilterQuality = SkiaSharp.SKFilterQuality.High };
+                    using SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint() { IsAntialias = true, FilterQuality = SkiaSharp.SKFilterQuality.High };
                     using var surface = SkiaSharp.SKSurface.Create(info);
                     SkiaSharp.SKCanvas finalcanvas = surface.Canvas;
                     // The background is filled white first so transparent areas of the captured
@@ -185,7 +182,7 @@ defaultBindingMode: BindingMode.OneWayToSource);
                     // pixels whatever size the pad was drawn at.
                     finalcanvas.DrawBitmap(bmp, info.Rect, paint);
                     finalcanvas.Flush();
-                    SkiaSharp.SKImage skImage = surface.Snapshot();
+                    using SkiaSharp.SKImage skImage = surface.Snapshot();
                     // Setting ImageBytes triggers ImageBytesPropertyChanged, which sets
                     // ImageSource and then ShowImage, so accepting swaps the drawing area for the
                     // rendered image.

@@ -59,6 +59,7 @@ namespace SafetyTraining.Tests
             Assert.True(await AppStart.AlertShown("Your account has been authenticated."));
             Assert.Equal(_FullMenu, Menu());
             Assert.Equal((1, 1001, 1, "dana"), (Preferences.Get("Auth", 0), Preferences.Get("AccountID", 0), Preferences.Get("TrainingUserid", 0), Preferences.Get("UsersLogin", "")));
+            Assert.Equal(("Safety123!", ""), (await SecureStorage.GetAsync("PassCode"), Preferences.Get("PassCode", "")));
             await SettingsAccountTab();
             Assert.NotNull(PhonePlatform.Invoke(() => Find<Label>(AppStart.CurrentPage(), l => l.Text == "Logged in as: Dana Reyes")));
         }
@@ -116,7 +117,9 @@ namespace SafetyTraining.Tests
             await PhonePlatform.Run(() => form.SsoLoginCommand.ExecuteAsync());
             Assert.True(await PhonePlatform.WaitUntil(() => AppStart.Location() == "//toolboxtalks"));
             Assert.Equal(("sam", 1), (Preferences.Get("UsersLogin", ""), Preferences.Get("Auth", 0)));
-            Assert.NotEqual("", Preferences.Get("RefreshToken", ""));
+            // The tokens sit in secure storage, not in the plain preferences.
+            Assert.NotEqual("", await SecureStorage.GetAsync("RefreshToken"));
+            Assert.Equal(("", ""), (Preferences.Get("RefreshToken", ""), Preferences.Get("AccessToken", "")));
         }
 
         [Fact]
@@ -126,12 +129,12 @@ namespace SafetyTraining.Tests
             var form = await SignInForm();
             await PhonePlatform.Run(() => form.SsoLoginCommand.ExecuteAsync());
             Assert.True(await PhonePlatform.WaitUntil(() => AppStart.Location() == "//toolboxtalks"));
-            var saved = Preferences.Get("RefreshToken", "");
+            var saved = await SecureStorage.GetAsync("RefreshToken");
 
             PhonePlatform.StartApp();
 
             Assert.True(await PhonePlatform.WaitUntil(() => AppStart.Location() == "//toolboxtalks" && Menu().Count == 5));
-            Assert.NotEqual(saved, Preferences.Get("RefreshToken", saved));
+            Assert.NotEqual(saved, await SecureStorage.GetAsync("RefreshToken") ?? saved);
             Assert.Equal(2, PhonePlatform.Screens.Count(s => s.Contains("LoadingPage")));
         }
 

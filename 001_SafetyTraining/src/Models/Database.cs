@@ -19,8 +19,8 @@ namespace SafetyTraining.Models
         public Task<int> DropMenuAsync()
         {
             var task = _database.DropTableAsync<MenuItem>();
-            // Waits a fixed 250 ms rather than awaiting the drop before recreating the table.
-            Task.Delay(250).Wait();
+            // The drop finishes before the table is recreated.
+            task.Wait();
             _database.CreateTableAsync<MenuItem>().Wait();
             return task;
         }

@@ -135,7 +135,8 @@ namespace SafetyTraining.Services
             // Throws if the source file does not exist in the photos folder.
             File.Copy(currentPath, copyFullPath);
 
-            return copyFileName;
+            // Just a file name, as the other save paths return.
+            return Path.GetFileName(copyFileName);
         }
 
         public string CreatePdfFilePath(string fileName)

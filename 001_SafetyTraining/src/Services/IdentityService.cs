@@ -77,6 +77,7 @@ namespace SafetyTraining.Services
                     //set to false here so we don't show multiple alerts if multiple REST calls are made at once
                     if (this._Variables.Auth == 1)
                     {
+                        this._Variables.Auth = 0;
                         await this._DialogService.DisplayAlert("Alert", "Your account has been used on another device, please log back in to continue using this device.", "Ok");
                     }
                     this._Variables.Auth = 0;
@@ -87,8 +88,7 @@ namespace SafetyTraining.Services
             }
             catch
             {
-                // Reached only if showing the alert or setting Auth throws, because the service
-                // call's own errors are caught below.
+                // Reached when the service cannot be asked, e.g. the device is offline.
                 await this._DialogService.DisplayAlert("Alert", "Unable to verify your account. Please ensure your device is online.", "OK");
                 return false;
             }
@@ -102,9 +102,8 @@ namespace SafetyTraining.Services
             }
             catch
             {
-                // Any exception counts as a failed check, so it resets Auth rather than showing
-                // the offline alert.
-                return false;
+                // A failed request is not a refused device; VerifyUUID shows the offline alert.
+                throw;
             }
         }
     }

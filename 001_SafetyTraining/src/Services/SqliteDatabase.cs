@@ -240,9 +240,9 @@ namespace SafetyTraining.Services
                 return false;
             }
             if (!string.IsNullOrWhiteSpace(user.SignatureFile)
-                && File.Exists(user.SignatureFile))
+                && File.Exists(_FileManager.ConvertToFullPath(user.SignatureFile)))
             {
-                File.Delete(user.SignatureFile);
+                File.Delete(_FileManager.ConvertToFullPath(user.SignatureFile));
             }
             // Cleared even when no file existed, so the record never points at a deleted
             // signature.

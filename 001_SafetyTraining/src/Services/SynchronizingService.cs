@@ -73,6 +73,10 @@ namespace SafetyTraining.Services
                     attendance.SignatureFile = await DownloadSignature(attendance.SignatureFile);
                 }
                 var saveAttendanceSuccess = await TrytoSaveAttendanceInDatabase(meeting, attendees);
+                if (!saveAttendanceSuccess)
+                {
+                    OnProgress($"Failed to save attendees for {meeting.Title}.");
+                }
             }
 
             OnProgress("Download Complete.");
@@ -110,18 +114,19 @@ namespace SafetyTraining.Services
 
         /// <summary>
         /// Uploads the meeting, then its photo, attendance and signatures; each step swallows its
-        /// own failure and the rest still run.
+        /// own failure and the rest still run. Returns whether the meeting and its attendance
+        /// reached the service.
         /// </summary>
-        public async Task UploadMeeting(int trainingEventId)
+        public async Task<bool> UploadMeeting(int trainingEventId)
         {
             var meeting = await TryToGetMeetingFromDatabase(trainingEventId);
             if (meeting == null)
             {
-                return;
+                return false;
             }
 
             OnProgress($"Uploading meeting '{meeting.Title}'...");
-            await TryToSaveMeetingInService(meeting);
+            var saveMeetingSuccess = await TryToSaveMeetingInService(meeting);
 
             if (! string.IsNullOrWhiteSpace(meeting.PictureFile))
             {
@@ -136,10 +141,10 @@ namespace SafetyTraining.Services
             var allUsers = await TryToGetAttendanceFromDatabase(trainingEventId);
                        
             OnProgress($"Uploading attendance records...");
-            await TryToSaveAttendanceInService(trainingEventId, allUsers);
+            var saveAttendanceSuccess = await TryToSaveAttendanceInService(trainingEventId, allUsers);
 
-            // If reading attendance failed, allUsers is null here and this line throws.
-            var usersWithSignature = allUsers.Where(x => !string.IsNullOrWhiteSpace(x.SignatureFile));
+            // If reading attendance failed, allUsers is null and there are no signatures to send.
+            var usersWithSignature = (allUsers ?? new List<EventUser>()).Where(x => !string.IsNullOrWhiteSpace(x.SignatureFile));
             foreach (var user in usersWithSignature)
             {
                 var signatureFile = _FileManager.ConvertToFullPath(user.SignatureFile);
@@ -151,10 +156,14 @@ namespace SafetyTraining.Services
             }
             OnProgress($"Finishing upload...");
 
-            // The meeting is marked unmodified after every upload step has been attempted, whether
-            // or not each step succeeded.
-            meeting.Modified = 0;
-            await TryToSaveMeetingInDatabase(meeting);
+            // Only a meeting the service took is marked unmodified; otherwise the next sync sends
+            // it again.
+            if (saveMeetingSuccess && saveAttendanceSuccess)
+            {
+                meeting.Modified = 0;
+                await TryToSaveMeetingInDatabase(meeting);
+            }
+            return saveMeetingSuccess && saveAttendanceSuccess;
         }
 
         private async Task<bool> TrytoSaveAttendanceInDatabase(TrainingEvent meeting, List<EventUser> attendees)

@@ -111,7 +111,8 @@ namespace SafetyTraining.ViewModels
             try
             {
                 var items = await provider.GetAll();
-                items.ForEach(x => Advertisements.Add(x));
+                // Another screen's load may have filled the shared list meanwhile.
+                if (Advertisements.Count == 0) items.ForEach(x => Advertisements.Add(x));
             }
             catch { }
         }

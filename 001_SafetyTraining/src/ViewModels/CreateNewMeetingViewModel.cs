@@ -282,14 +282,14 @@ namespace SafetyTraining.ViewModels
             }
 
             // A talk list that came from a search goes back to the search screen. A list that came
-            // from browsing goes back to its categories.
-            if (IsToolboxTalksShown && string.IsNullOrWhiteSpace(_CurrentSearchTerms))
+            // from browsing, which has a source, goes back to its categories.
+            if (IsToolboxTalksShown && SelectedSource != null)
             {
                 SelectedCategory = null;
                 SetState(CreateNewState.Category);
             }
 
-            if (IsToolboxTalksShown && !string.IsNullOrWhiteSpace(_CurrentSearchTerms))
+            if (IsToolboxTalksShown && SelectedSource == null)
             {
                 SetState(CreateNewState.SearchAndSource);
             }
@@ -557,11 +557,15 @@ namespace SafetyTraining.ViewModels
                 await Routing.GoBack();
                 await _DialogService.DisplayAlert("Meeting Created", "Meeting has been saved!", "OK");
             }
+            else
+            {
+                await _DialogService.DisplayAlert("Error Saving", "The meeting cannot be saved right now. Please try again later.", "OK");
+            }
         }
 
         /// <summary>
-        /// Any exception from the data provider counts as a failed save, and the user stays on the
-        /// confirmation form.
+        /// Any exception from the data provider counts as a failed save; the user is told and stays
+        /// on the confirmation form.
         /// </summary>
         private async Task<bool> TryToCreateMeetingInDataProvider(List<string> selectedEmployeeGroupIds)
         {

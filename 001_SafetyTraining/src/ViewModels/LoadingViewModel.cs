@@ -22,12 +22,12 @@ namespace SafetyTraining.ViewModels
             if (!string.IsNullOrWhiteSpace(this.Variables.RefreshToken))
             {
                 bool authenticated = await this._IdentityService.VerifyAccessToken();
-                CheckIfAuthenticated(this.Routing, authenticated);
+                await CheckIfAuthenticated(this.Routing, authenticated);
             }
             else if (!string.IsNullOrWhiteSpace(this.Variables.UsersLogin) && this.Variables.Auth == 1)
             {
                 bool authenticated = await this._IdentityService.VerifyLogin();
-                CheckIfAuthenticated(this.Routing, authenticated);
+                await CheckIfAuthenticated(this.Routing, authenticated);
             }
             else
             {
@@ -35,7 +35,7 @@ namespace SafetyTraining.ViewModels
             }
         }
 
-        private async static void CheckIfAuthenticated(IRoutingService routing, bool authenticated)
+        private async static Task CheckIfAuthenticated(IRoutingService routing, bool authenticated)
         {
             if (!authenticated)
             {

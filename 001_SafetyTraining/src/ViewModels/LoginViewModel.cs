@@ -207,6 +207,12 @@ namespace SafetyTraining.ViewModels
             }
 
             TrainingUser user = await this.TryUserLoginOnRestService();
+            // Null means the request failed, not that the credentials are wrong.
+            if(user == null)
+            {
+                await this._DialogService.DisplayAlert("Error", "Sorry, we were unable to communicate with the server. Please try again later.", "OK");
+                return;
+            }
             await this.ProcessUserAfterLogin(user);
         }
 
@@ -278,6 +284,7 @@ namespace SafetyTraining.ViewModels
 
             this.LoggedInAsName = this.Variables.UsersFullName;
             this.IsLogoutShown = true;
+            this.IsLoginShown = false;
             await (Shell.Current as AppShell).GetMenuHttp();
         }
 
@@ -331,7 +338,8 @@ namespace SafetyTraining.ViewModels
                 string code = null;
 
                 WebAuthenticatorResult authResult = await WebAuthenticator.AuthenticateAsync(authUrl, callbackUrl);
-                code = authResult?.Properties["code"];
+                // No code comes back when the user declines; ProcessSsoCode then reports an invalid login.
+                authResult?.Properties.TryGetValue("code", out code);
 
                 await this.ProcessSsoCode(code);
             }
@@ -382,7 +390,11 @@ namespace SafetyTraining.ViewModels
                 return;
             }
 
-            await this.TryToResetPasswordInRestService();
+            if(!await this.TryToResetPasswordInRestService())
+            {
+                await this._DialogService.DisplayAlert("Error", "We are sorry. We had a problem sending the reset email. Please try again later.", "OK");
+                return;
+            }
             await this._DialogService.DisplayAlert("Notification", "An email has been sent to you. Please use the link provided in the email to reset your password.", "OK");
         }
 
@@ -462,15 +474,16 @@ namespace SafetyTraining.ViewModels
             }
         }
 
-        private async Task TryToResetPasswordInRestService()
+        private async Task<bool> TryToResetPasswordInRestService()
         {
             try
             {
                 await this._RestService.ResetPassword(this.Username);
+                return true;
             }
             catch
             {
-
+                return false;
             }
         }
 

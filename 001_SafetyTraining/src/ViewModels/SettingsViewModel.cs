@@ -150,8 +150,7 @@ namespace SafetyTraining.ViewModels
         {
             try
             {
-                await CreateSynchronizingService().UploadMeeting(trainingEventId);
-                return true;
+                return await CreateSynchronizingService().UploadMeeting(trainingEventId);
             }
             catch
             {

@@ -177,19 +177,25 @@ namespace SafetyTraining.ViewModels
 			PdfFileToShow = string.Empty;
 			if (!string.IsNullOrWhiteSpace(fileUrl))
 			{
-				// Every language reuses one local file, "preview.pdf", which is overwritten on
-				// each switch.
-				string localPdfPath = _FileManager.CreatePdfFilePath("preview.pdf");
+				// Each language has its own local file, so overlapping downloads cannot overwrite
+				// each other; only the language still selected is shown.
+				var language = SelectedLanguage;
+				string localPdfPath = _FileManager.CreatePdfFilePath(System.IO.Path.GetFileName(fileUrl));
 
-				await TryToSavePdfLocally(fileUrl, localPdfPath);
+				if(!await TryToSavePdfLocally(fileUrl, localPdfPath))
+				{
+					await _DialogService.DisplayAlert("Error", "The training material cannot be loaded right now. Please try again later.", "OK");
+					return;
+				}
 
-				// Set even when the download failed, so the viewer may get a missing or outdated
-				// file.
-				PdfFileToShow = localPdfPath;
+				if(language == SelectedLanguage)
+				{
+					PdfFileToShow = localPdfPath;
+				}
 			}
 		}
 
-		private async Task TryToSavePdfLocally(string pdfUrl, string localPdfPath)
+		private async Task<bool> TryToSavePdfLocally(string pdfUrl, string localPdfPath)
 		{
 			try
 			{
@@ -203,9 +209,11 @@ namespace SafetyTraining.ViewModels
 				var bytes = await DataProvider.GetPhotoBytes(pdfUrl);
 
 				System.IO.File.WriteAllBytes(localPdfPath, bytes);
+				return true;
 			}
 			catch
 			{
+				return false;
 			}
 		}
 

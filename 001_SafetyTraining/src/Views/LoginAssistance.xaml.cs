@@ -97,14 +97,16 @@ namespace SafetyTraining.Views
                 };
 
                 // Composing opens the device's mail app with a draft; failures, including an
-                // unsupported device, are caught so the async void handler cannot crash the app.
+                // unsupported device, are caught and told, so the async void handler cannot crash the app.
                 await Email.ComposeAsync(message);
             }
             catch (FeatureNotSupportedException fbsEx)
             {
+                await Application.Current.MainPage.DisplayAlert(string.Empty, "You will need to setup an email account in order to send Safety Training an email.", "OK");
             }
             catch (Exception ex)
             {
+                await Application.Current.MainPage.DisplayAlert(string.Empty, "You will need to setup an email account in order to send Safety Training an email.", "OK");
             }
         }
     }

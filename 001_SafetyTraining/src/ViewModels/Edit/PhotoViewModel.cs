@@ -75,12 +75,14 @@ namespace SafetyTraining.ViewModels.Edit
 
         private async Task Upload()
         {
+            var uploading = Photo;
             if (!await TryToUploadPhotoToService())
             {
                 await _DialogService.DisplayAlert("Upload Failed", "Uploading the photo failed. Please try again later.", "OK");
                 return;
             }
-            IsSaved = true;
+            // A photo picked during the upload is still unsent.
+            IsSaved = Photo == uploading;
             await _DialogService.DisplayAlert("Uploaded", "The photo has been saved.", "OK");
         }
 

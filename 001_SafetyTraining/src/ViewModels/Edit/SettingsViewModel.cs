@@ -6,6 +6,7 @@ using Quararel.Xamarin.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.CommunityToolkit.ObjectModel;
@@ -152,9 +153,9 @@ namespace SafetyTraining.ViewModels.Edit
 		{
 			NewTitle = _Meeting.Title;
 			NewDescription = _Meeting.Description;
-			// If the stored date does not parse, TryParse leaves DateTime.MinValue, and that value
-			// is shown.
-			DateTime.TryParse(_Meeting.MeetingDate, out DateTime meetingDate);
+			// Read in the "MM-dd-yyyy" form it is saved in, whatever the device culture. If it does
+			// not parse, TryParseExact leaves DateTime.MinValue, and that value is shown.
+			DateTime.TryParseExact(_Meeting.MeetingDate, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime meetingDate);
 			NewDate = meetingDate;
             NewLocation = _Meeting.Location;
             NewProject = _Meeting.Project;
@@ -196,7 +197,6 @@ namespace SafetyTraining.ViewModels.Edit
 
 				if(answer)
 				{
-					// A delete failure is swallowed, so the user gets no feedback either way.
 					await TryToDeleteFromDataProvider();
 				}
 			}
@@ -227,8 +227,7 @@ namespace SafetyTraining.ViewModels.Edit
 		{
 			_Meeting.Title = NewTitle;
 			_Meeting.Description = NewDescription;
-			// Saved in the fixed "MM-dd-yyyy" form. LoadPropertiesFromMeeting reads it back with
-			// culture-dependent TryParse, so a round trip depends on the device culture.
+			// Saved in the fixed "MM-dd-yyyy" form that LoadPropertiesFromMeeting reads back.
 			_Meeting.MeetingDate = NewDate.ToString("MM-dd-yyyy");
 			_Meeting.Location = NewLocation;
 			_Meeting.Project = NewProject;
@@ -269,11 +268,12 @@ namespace SafetyTraining.ViewModels.Edit
 		{
 			try
 			{
-				await DataProvider.DeleteEvent(_Meeting.TrainingEventId);
+				if (await DataProvider.DeleteEvent(_Meeting.TrainingEventId)) return;
 			}
 			catch
 			{
 			}
+			await _DialogService.DisplayAlert("Error Deleting", "The meeting cannot be deleted right now. Please try again later.", "OK");
 		}
 
 		#endregion

@@ -250,6 +250,10 @@ namespace SafetyTraining.ViewModels.Edit
                     // Raised only after the alert has been dismissed.
                     this.UsersSaved?.Invoke(this, new EventArgs());
                 }
+                else
+                {
+                    await this._DialogService.DisplayAlert("Error Saving", "The attendance cannot be saved right now. Please try again later.", "OK");
+                }
             }
         }
 
@@ -259,7 +263,7 @@ namespace SafetyTraining.ViewModels.Edit
         }
 
         /// <summary>
-        /// Any exception becomes null, which LoadUsers treats as an event with no users.
+        /// Any exception is reported and becomes null, which LoadUsers treats as an event with no users.
         /// </summary>
         private async Task<List<EventUser>> TryToGetUsersFromDataProvider()
         {
@@ -269,12 +273,13 @@ namespace SafetyTraining.ViewModels.Edit
             }
             catch
             {
+                await this._DialogService.DisplayAlert("Error", "The attendees cannot be loaded right now. Please try again later.", "OK");
                 return null;
             }
         }
 
         /// <summary>
-        /// Any exception counts as a failed save.
+        /// Any exception counts as a failed save, which SaveAttendance reports.
         /// </summary>
         private async Task<bool> TryToSaveAttendanceToDataProvider(List<EventUser> users)
         {
