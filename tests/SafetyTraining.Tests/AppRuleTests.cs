@@ -7,6 +7,7 @@ using SafetyTraining.Models;
 using SafetyTraining.Services;
 using SafetyTraining.ViewModels;
 using Splat;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -38,6 +39,21 @@ namespace SafetyTraining.Tests
             Assert.IsType<RestService>(Locator.Current.GetService<IDataProviderObservable>().CurrentDataProvider);
             Assert.True(PhonePlatform.Invoke(() => Application.Current.Resources.TryGetValue("Btn_Green_Submit", out var style)
                 && style == DevicesStyleGeneral.SharedInstance["Btn_Green_Submit"]));
+            Assert.Equal("Arial", PhonePlatform.Invoke(() => new Label { Style = (Style)Application.Current.Resources["Standard_Label"] }.FontFamily));
+        }
+
+        [Fact]
+        public void SmallDeviceIsMeasuredAtItsExactDensity()
+        {
+            DeviceDisplay.MainDisplayInfo = new DisplayInfo(1080, 1920, 2.625);
+            try
+            {
+                Assert.True(App.IsASmallDevice());
+            }
+            finally
+            {
+                DeviceDisplay.MainDisplayInfo = new DisplayInfo(1080, 2340, 3);
+            }
         }
 
         [Fact]

@@ -30,12 +30,16 @@ namespace SafetyTraining.Tests
 
         public static string ServerUrl { get; private set; }
 
-        /// <summary>Starts the service once per test run; the app reads the settings once.</summary>
+        /// <summary>Starts the service once per test run, and again after StopService; the app reads the settings once.</summary>
         public static void StartService()
         {
             lock (_Lock)
             {
-                if (_Service != null) return;
+                if (_Service != null)
+                {
+                    if (_Service.HasExited) RunService();
+                    return;
+                }
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
                 var port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -65,7 +69,8 @@ namespace SafetyTraining.Tests
             }
         }
 
-        static void StopService()
+        /// <summary>Stops the service, as when the phone cannot reach it.</summary>
+        public static void StopService()
         {
             try { _Service.Kill(true); _Service.WaitForExit(); } catch { }
         }

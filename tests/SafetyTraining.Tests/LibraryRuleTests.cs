@@ -37,6 +37,10 @@ namespace SafetyTraining.Tests
             }));
 
         [Fact]
+        public void ListRowsOnAPhoneTakeThePhoneFontSize() =>
+            Assert.Equal(18.0, PhonePlatform.Invoke(() => new DropDownList().ItemFontSize));
+
+        [Fact]
         public void RemoveXmlElementsLeavesTheWrappedJson() =>
             Assert.Equal("[{\"t\":\"Tools & <PPE>\"}]", ("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n" +
                 "<string xmlns=\"http://tempuri.org/\">[{\"t\":\"Tools &amp; &lt;PPE&gt;\"}]</string>").RemoveXmlElements());
@@ -55,6 +59,15 @@ namespace SafetyTraining.Tests
             Assert.True(await PhonePlatform.WaitUntil(() => pad.ImageBytes != null && pad.ShowImage));
             using (var bitmap = SKBitmap.Decode(pad.ImageBytes))
                 Assert.Equal((320, 90), (bitmap.Width, bitmap.Height));
+            // The image source can read the image again, as after a re-layout.
+            var source = (StreamImageSource)pad.ImageSource;
+            for (var i = 0; i < 2; i++)
+                using (var stream = await source.Stream(default))
+                using (var read = new System.IO.MemoryStream())
+                {
+                    stream.CopyTo(read);
+                    Assert.Equal(pad.ImageBytes, read.ToArray());
+                }
 
             PhonePlatform.Invoke(() => pad.ClearCommand.Execute(null));
             Assert.Null(PhonePlatform.Invoke(() => pad.ImageBytes));

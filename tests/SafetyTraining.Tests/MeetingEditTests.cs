@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using SafetyTraining.Host;
@@ -75,6 +76,12 @@ namespace SafetyTraining.Tests
             await PhonePlatform.Run(() => Shell.Current.Navigation.PopToRootAsync());
             (_, vm) = await OpenMeeting(102, signIn: false);
             Assert.Equal("Showing 250 of 251 Employees", vm.Users.DisplayedCountLabel);
+
+            // A save the service refuses is told, not dropped.
+            Preferences.Set("uuid", "ANOTHER-PHONE");
+            PhonePlatform.Invoke(() => vm.Users.DisplayedUsers.First().IsChecked ^= true);
+            await PhonePlatform.Run(() => vm.Users.SaveAttendanceCommand.ExecuteAsync());
+            Assert.True(await AppStart.AlertShown("The attendance cannot be saved right now."));
         }
 
         [Fact]
@@ -145,7 +152,12 @@ namespace SafetyTraining.Tests
         public async Task DetailsTabUpdatesFieldsAndGroupsAndDeletesTheMeeting()
         {
             AppStart.ReseedService();
+            // A device whose culture puts the day first still reads the saved "MM-dd-yyyy" date.
+            PhonePlatform.Init();
+            var culture = PhonePlatform.Invoke(() => CultureInfo.CurrentCulture);
+            PhonePlatform.Invoke(() => CultureInfo.CurrentCulture = new CultureInfo("en-GB"));
             var (_, vm) = await OpenMeeting(101);
+            PhonePlatform.Invoke(() => CultureInfo.CurrentCulture = culture);
             var details = vm.Settings;
             Assert.Equal(("Ladder Safety Basics", "Weekly Toolbox Talk", new DateTime(2025, 12, 22), "Main Yard", "Riverside Tower"),
                 (details.NewTitle, details.NewDescription, details.NewDate, details.NewLocation, details.NewProject));
@@ -167,6 +179,9 @@ namespace SafetyTraining.Tests
             await PhonePlatform.Run(() => details.DeleteCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("Delete Meeting? | Are you sure you want to delete this meeting? -> Delete"));
             Assert.DoesNotContain(101, (await Held()).Select(m => m.TrainingEventId));
+            // Deleting it again fails, and the person is told.
+            await PhonePlatform.Run(() => details.DeleteCommand.ExecuteAsync());
+            Assert.True(await AppStart.AlertShown("The meeting cannot be deleted right now."));
         }
 
         [Fact]

@@ -72,6 +72,12 @@ namespace SafetyTraining.Tests
             Assert.True(await PhonePlatform.WaitUntil(() => edit.Signatures.SaveSignatureCommand.CanExecute(null)));
             await PhonePlatform.Run(() => edit.Signatures.SaveSignatureCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("Signature saved."));
+            // A signature deleted offline leaves no file behind.
+            var provider = Locator.Current.GetService<IDataProviderObservable>().CurrentDataProvider;
+            var diaz = edit.Signatures.Signatures.First(u => u.LastName == "Diaz").TrainingUserId;
+            Assert.True(await PhonePlatform.Run(() => provider.SaveSignature(101, diaz, new byte[] { 1 })));
+            Assert.True(await PhonePlatform.Run(() => provider.DeleteSignature(101, diaz)));
+            Assert.Single(Directory.GetFiles(PhonePlatform.DataFolder, "sig_*"));
             var photo = File.ReadAllBytes((await Xamarin.Essentials.MediaPicker.CapturePhotoAsync()).FullPath);
             PhonePlatform.Invoke(() => edit.Photo.Photo = photo);
             Assert.True(await PhonePlatform.WaitUntil(() => edit.Photo.UploadCommand.CanExecute(null)));
@@ -93,6 +99,11 @@ namespace SafetyTraining.Tests
             settings = await AppStart.Open<SettingsViewModel>("//settings");
             Assert.True(await PhonePlatform.WaitUntil(() => settings.Meetings.Count == 2));
             PhonePlatform.Invoke(() => settings.SelectedMeeting = settings.Meetings.Single(m => m.Value == "101"));
+            // A sync the service refuses is told, not shown as done, and can be made again.
+            Xamarin.Essentials.Preferences.Set("uuid", "ANOTHER-PHONE");
+            await PhonePlatform.Run(() => settings.SyncMeetingCommand.ExecuteAsync());
+            Assert.True(await AppStart.AlertShown("The meeting cannot be synced right now."));
+            Xamarin.Essentials.Preferences.Set("uuid", "PHONE-DANA-0001");
             await PhonePlatform.Run(() => settings.SyncMeetingCommand.ExecuteAsync());
             Assert.True(await AppStart.AlertShown("'Ladder Safety Basics' has been synced to the cloud."));
             var service = new RestService(Locator.Current.GetService<IVariables>());

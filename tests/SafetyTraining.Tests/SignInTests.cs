@@ -52,8 +52,16 @@ namespace SafetyTraining.Tests
         public async Task PasswordSignInSavesTheUserAndLoadsTheMenu()
         {
             AppStart.Start(("uuid", "PHONE-DANA-0001"));
+            var form = await SignInForm();
 
-            await Login(await SignInForm(), "dana", "Safety123!");
+            // Out of the service's reach the person is told so, not that the password is wrong, and the device id stays.
+            AppStart.StopService();
+            await Login(form, "dana", "Safety123!");
+            Assert.True(await AppStart.AlertShown("Sorry, we were unable to communicate with the server."));
+            Assert.Equal("PHONE-DANA-0001", Preferences.Get("uuid", ""));
+
+            AppStart.StartService();
+            await Login(form, "dana", "Safety123!");
 
             Assert.True(await PhonePlatform.WaitUntil(() => AppStart.Location() == "//toolboxtalks"));
             Assert.True(await AppStart.AlertShown("Your account has been authenticated."));

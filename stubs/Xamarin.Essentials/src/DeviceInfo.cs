@@ -12,7 +12,8 @@ namespace Xamarin.Essentials
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 2340, 3);
+        /// <summary>A test may set another phone's display.</summary>
+        public static DisplayInfo MainDisplayInfo { get; set; } = new DisplayInfo(1080, 2340, 3);
     }
 
     public readonly struct DisplayInfo
