@@ -239,11 +239,7 @@ namespace SafetyTraining.Services
             {
                 return false;
             }
-            if (!string.IsNullOrWhiteSpace(user.SignatureFile)
-                && File.Exists(_FileManager.ConvertToFullPath(user.SignatureFile)))
-            {
-                File.Delete(_FileManager.ConvertToFullPath(user.SignatureFile));
-            }
+            _FileManager.Delete(user.SignatureFile);
             // Cleared even when no file existed, so the record never points at a deleted
             // signature.
             user.SignatureFile = string.Empty;
