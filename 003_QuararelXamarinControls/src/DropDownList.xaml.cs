@@ -39,7 +39,7 @@ namespace Quararel.Xamarin.Controls
 		/// </summary>
 		private void ItemsListView_ItemSelected(object sender, SelectedItemChangedEventArgs e) => IsListVisible = false;
 
-		private sealed partial class aw
+		private sealed partial class ItemTemplateLoader
 		{
 			/// <summary>
 			/// The template's ancestors, nearest first: the scopes FindReference and FindStaticResource search.

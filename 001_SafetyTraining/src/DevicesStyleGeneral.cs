@@ -7,7 +7,7 @@ namespace SafetyTraining {
     public partial class DevicesStyleGeneral : global::Xamarin.Forms.ResourceDictionary {
         
         public DevicesStyleGeneral() {
-            // Styles come from DevicesStyleGeneral.xaml; without InitializeComponent this
+            // Styles come from InitializeComponent (DevicesStyleGeneral.Styles.cs); without it this
             // dictionary stays empty.
             this.InitializeComponent();
         }

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace Quararel.Xamarin.Controls
 {
 	public partial class DropDownList : PrimaryControlBase {
-		private sealed partial class aw {
+		private sealed partial class ItemTemplateLoader {
 			/// <summary>
 			/// Builds one list row per call: a cell whose grid holds the title in an auto-height
 			/// row and the description in the remaining star row.

@@ -8,7 +8,7 @@ namespace SafetyTraining
     {
         public DevicesStyleSmall()
         {
-            // Loads the XAML-declared styles; without it the dictionary stays empty.
+            // Loads the styles of DevicesStyleSmall.Styles.cs; without it the dictionary stays empty.
             InitializeComponent();
         }
     }
