@@ -159,15 +159,14 @@ namespace Quararel.Xamarin.Controls
                 propertyChanged: VisibleItemCountPropertyChanged);
 
         /// <summary>
-        /// Whichever of RowHeight or VisibleItemCount changes last decides CalculatedListHeight,
-        /// since each callback overwrites it. Here the enum's numeric value is taken as the row
-        /// count: a member worth 5 with RowHeight 30 gives 150.
+        /// Like RowHeight's callback, this sets CalculatedListHeight to RowHeight times the enum's
+        /// numeric value, taken as the row count: a member worth 5 with RowHeight 30 gives 150.
         /// </summary>
         private static void VisibleItemCountPropertyChanged(BindableObject bindableObject, object oldValue, object newValue)
         {
-            (bindableObject as DropDownList).CalculatedListHeight = (int)((int)(ItemCount)newValue * (bindableObject as DropDownList).RowHeight);
+            (bindableObject as DropDownList).CalculatedListHeight = (int)(ItemCount)newValue * (bindableObject as DropDownList).RowHeight;
             Console.WriteLine($"VisibleItemCountPropertyChanged...{nameof(newValue)}={((ItemCount)newValue).ToString().Replace("_", String.Empty)}"
-                + $", and CalcList={(int)((int)(ItemCount)newValue * (bindableObject as DropDownList).RowHeight)}");
+                + $", and CalcList={(int)(ItemCount)newValue * (bindableObject as DropDownList).RowHeight}");
         }
         #endregion VisibleItemCountProperty
 

@@ -1,6 +1,4 @@
-using Quararel.Xamarin.Controls;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace Quararel.Xamarin.Controls
 {

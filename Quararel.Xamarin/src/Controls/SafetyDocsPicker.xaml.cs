@@ -55,7 +55,7 @@ namespace Quararel.Xamarin.Controls
 
 		private Task<SafetyDocItem> SelectSafetyDoc()
 		{
-			var safetyDocs = new SafetyDocsPage() { UseAsPicker = true, SafetyDocProvider = SafetyDocProvider };
+			var docsPage = new SafetyDocsPage() { UseAsPicker = true, SafetyDocProvider = SafetyDocProvider };
 
 			var tcs = new TaskCompletionSource<SafetyDocItem>();
 			// The handler is wired up on the main thread before PushAsync, so the page's
@@ -68,13 +68,13 @@ namespace Quararel.Xamarin.Controls
 				{
 					// Unsubscribes first so the result is set once; a second Disappearing on the
 					// same page would otherwise make SetResult throw.
-					safetyDocs.Disappearing -= disappearingHandler;
+					docsPage.Disappearing -= disappearingHandler;
 					// Backing out without choosing yields the page's SelectedItem as it stands,
-					// which may be null and then clears the current selection.
-					tcs.SetResult(safetyDocs.SelectedItem);
+					// which may be null; the caller then keeps its current selection.
+					tcs.SetResult(docsPage.SelectedItem);
 				};
-				safetyDocs.Disappearing += disappearingHandler;
-				await Navigation.PushAsync(safetyDocs);
+				docsPage.Disappearing += disappearingHandler;
+				await Navigation.PushAsync(docsPage);
 			});
 
 			return tcs.Task;

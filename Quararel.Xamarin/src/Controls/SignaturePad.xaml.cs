@@ -52,15 +52,15 @@ namespace Quararel.Xamarin.Controls
 
         private static void ImageBytesPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            SignaturePad c = (SignaturePad)bindable;
+            SignaturePad pad = (SignaturePad)bindable;
 
             if (newValue == null)
-                c.ImageSource = null;
+                pad.ImageSource = null;
             else
             {
                 var bytes = (byte[])newValue;
                 // Each request of the image source gets a fresh stream over the bytes.
-                c.ImageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
+                pad.ImageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
             }
         }
 
@@ -173,15 +173,15 @@ defaultBindingMode: BindingMode.OneWayToSource);
                     SkiaSharp.SKImageInfo info = new SkiaSharp.SKImageInfo(SignatureWidth, SignatureHeight);
                     using SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint() { IsAntialias = true, FilterQuality = SkiaSharp.SKFilterQuality.High };
                     using var surface = SkiaSharp.SKSurface.Create(info);
-                    SkiaSharp.SKCanvas finalcanvas = surface.Canvas;
+                    SkiaSharp.SKCanvas canvas = surface.Canvas;
                     // The background is filled white first so transparent areas of the captured
                     // bitmap come out white, not transparent, in the encoded bytes.
-                    finalcanvas.Clear(SkiaSharp.SKColors.White);
+                    canvas.Clear(SkiaSharp.SKColors.White);
                     // Stretches the captured signature to fill the whole SignatureWidth by
                     // SignatureHeight target, so with the defaults the output is always 320 by 90
                     // pixels whatever size the pad was drawn at.
-                    finalcanvas.DrawBitmap(bmp, info.Rect, paint);
-                    finalcanvas.Flush();
+                    canvas.DrawBitmap(bmp, info.Rect, paint);
+                    canvas.Flush();
                     using SkiaSharp.SKImage skImage = surface.Snapshot();
                     // Setting ImageBytes triggers ImageBytesPropertyChanged, which sets
                     // ImageSource and then ShowImage, so accepting swaps the drawing area for the
