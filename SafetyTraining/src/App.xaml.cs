@@ -49,8 +49,7 @@ namespace SafetyTraining
             // Lazy singletons: each factory runs only on the first GetService for its interface.
             Locator.CurrentMutable.RegisterLazySingleton<IVariables>(() =>
             {
-                var vars = new Variables();
-                return vars;
+                return new Variables();
             });
 
             Locator.CurrentMutable.RegisterLazySingleton<IRestService>(() =>
@@ -65,7 +64,7 @@ namespace SafetyTraining
 
             Locator.CurrentMutable.RegisterLazySingleton<IIdentityService>(() =>
             {
-                return new IdentityService(null, null, null);
+                return new IdentityService();
             });
 
             Locator.CurrentMutable.RegisterLazySingleton<IDialogService>(() =>

@@ -71,16 +71,15 @@ namespace SafetyTraining
             catch
             {
                 await _DialogService.DisplayAlert(string.Empty, "Sorry, we were unable to communicate with the server. This may cause unexpected behavior. Please try again later.", "OK");
-                return;
                 
             }
         }
         public async Task GetMenuHttp()
         {
-            List<Models.MenuItem> menuObj = null;
+            List<Models.MenuItem> menuItems = null;
             try
             {
-                 menuObj = await _RestService.GetMenuAsync();
+                 menuItems = await _RestService.GetMenuAsync();
             }
             catch
             {
@@ -89,15 +88,15 @@ namespace SafetyTraining
             }
            
 
-            // If the request failed, menuObj is null and the stored menu stays for the reload.
-            if (menuObj != null)
+            // If the request failed, menuItems is null and the stored menu stays for the reload.
+            if (menuItems != null)
             {
                 if ((await _MenuItemDatabase.GetAllMenuItems()).Count > 0)
                 {
                     await _MenuItemDatabase.DeleteAllMenuItems();
                 }
 
-                foreach (Models.MenuItem menuItem in menuObj)
+                foreach (Models.MenuItem menuItem in menuItems)
                 {
                     await _MenuItemDatabase.Save(menuItem);
 
@@ -206,7 +205,7 @@ namespace SafetyTraining
                 // default menu, before rebuilding from stored rows.
                 MainShell.Items.Clear();
 
-                Page mrForm = null;
+                Page page = null;
                 string title = "";
                 string route = "";
                 string icon = "";
@@ -224,25 +223,25 @@ namespace SafetyTraining
                         switch (menuItem.Action)
                         {
                             case "settings":
-                                mrForm = new SettingsPage();
+                                page = new SettingsPage();
                                 title = menuItem.Title;
                                 route = "settings";
                                 icon = "icon_about.png";
                                 break;
                             case "toolboxtalks":
-                                mrForm = GetMainPageInstance();
+                                page = GetMainPageInstance();
                                 title = menuItem.Title;
                                 route = "toolboxtalks";
                                 icon = "icon_feed.png";
                                 break;
                             case "employeetraining":
-                                mrForm = new TrainingTrackingPage();
+                                page = new TrainingTrackingPage();
                                 title = menuItem.Title;
                                 route = "employeetraining";
                                 icon = "icon_feed.png";
                                 break;
                             case "manageusers":
-                                mrForm = new ManageUsersPage();
+                                page = new ManageUsersPage();
                                 title = menuItem.Title;
                                 route = "manageusers";
                                 icon = "icon_feed.png";
@@ -254,12 +253,12 @@ namespace SafetyTraining
                                 Dictionary<string, string> websiteKeys = new Dictionary<string, string>()
                                 {
                                     {"accountId",  this._Variables.AccountID.ToString() },
-                                    { "productId", "3" },
+                                    { "productId", Constants.SafetyDocsProductId },
                                     { "syskey", "YOUR_SYSKEY_HERE" }
                                 };
                                 var safetyDocItemProvider = new WebServiceSafetyDocItemProvider(RestService.SafetyDocsUrl, websiteKeys);
 
-                                mrForm = new SafetyDocsPage()
+                                page = new SafetyDocsPage()
                                 {
                                     SafetyDocProvider = safetyDocItemProvider,
                                     ShellTitleView = DevicesStyleGeneral.SharedInstance["HeaderTitleViewGrid"] as ContentView
@@ -280,7 +279,7 @@ namespace SafetyTraining
                         flyoutItem.Items.Add(new ShellContent()
                         {
                             Route = route,
-                            Content = mrForm
+                            Content = page
                         });
                         Items.Add(flyoutItem);
                     }

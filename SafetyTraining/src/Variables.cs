@@ -24,12 +24,7 @@ namespace SafetyTraining
                     return true;
 
                 case "android":
-                    bool isTablet = false;
-                    if(device == "tablet")
-                    {
-                        isTablet = true;
-                    }
-                    return isTablet;
+                    return device == "tablet";
             }
 
             // Converts pixels to density-independent units using the shorter side, so rotation
@@ -54,7 +49,7 @@ namespace SafetyTraining
         private const string _UsersEmail = "UsersEmail";
         private const string _UsersFullName = "UsersFullName";
         private const string _Auth = "Auth";
-        private const string _CanStartNewTranings = "CanStartNewTrainings";
+        private const string _CanStartNewTrainings = "CanStartNewTrainings";
         private const string _AccessToken = "AccessToken";
         private const string _RefreshToken = "RefreshToken";
         private const string _OnlineStatus = "OnlineStatus";
@@ -125,8 +120,8 @@ namespace SafetyTraining
         /// </summary>
         public string CanStartNewTrainings
         {
-            get => Preferences.Get(_CanStartNewTranings, "N");
-            set => Preferences.Set(_CanStartNewTranings, value);
+            get => Preferences.Get(_CanStartNewTrainings, "N");
+            set => Preferences.Set(_CanStartNewTrainings, value);
         }
 
         public string EmailCC1

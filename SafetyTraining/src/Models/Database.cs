@@ -30,9 +30,9 @@ namespace SafetyTraining.Models
             return _database.Table<MenuItem>().ToListAsync();
         }
 
-        public Task<int> SaveMenuAsync(MenuItem _menuItem)
+        public Task<int> SaveMenuAsync(MenuItem menuItem)
         {
-            return _database.InsertAsync(_menuItem);
+            return _database.InsertAsync(menuItem);
         }
     }
 }

@@ -35,20 +35,16 @@ namespace SafetyTraining.Services
                 // SetNewProvider has been called.
                 observer.OnNext(this.CurrentDataProvider);
             }
-            return new Unsubscriber<SafetyTraining.Services.IDataProvider>(this._Observers, observer);
+            return new Unsubscriber<IDataProvider>(this._Observers, observer);
         }
     }
 
-    /// <summary>
-    /// IDataProvider here is the generic type parameter name and hides the interface of the same
-    /// name.
-    /// </summary>
-    internal class Unsubscriber<IDataProvider> : IDisposable
+    internal class Unsubscriber<T> : IDisposable
     {
-        private List<IObserver<IDataProvider>> _Observers;
-        private IObserver<IDataProvider> _Observer;
+        private List<IObserver<T>> _Observers;
+        private IObserver<T> _Observer;
 
-        internal Unsubscriber(List<IObserver<IDataProvider>> observers, IObserver<IDataProvider> observer)
+        internal Unsubscriber(List<IObserver<T>> observers, IObserver<T> observer)
         {
             this._Observers = observers;
             this._Observer = observer;

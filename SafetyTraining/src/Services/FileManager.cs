@@ -13,8 +13,8 @@ namespace SafetyTraining.Services
     public class FileManager : IFileManager
     {
         /// <summary>
-        /// These prefixes also drive the file patterns in DeleteAll and the substring detection in
-        /// GetFilePrefix(string).
+        /// DeleteAll's file patterns and GetFilePrefix(string)'s substring checks spell the same
+        /// prefixes and must stay in step with them.
         /// </summary>
         private static readonly Dictionary<FileType, string> _Prefixes = new Dictionary<FileType, string> {
             { FileType.Pdf, "pdf" },
@@ -31,7 +31,7 @@ namespace SafetyTraining.Services
         {
         }
 
-        // Save an existing file in the photos folder
+        // Download an http file into the photos folder; return the save path (file name)
         public async Task<string> ConvertToSavedPath(string fullPath, FileType fileType)
         {
             if (string.IsNullOrWhiteSpace(fullPath))
@@ -54,7 +54,7 @@ namespace SafetyTraining.Services
             return Path.GetFileName(localFullPath);
         }
 
-        // Save a byte array in the photos folder, return full path
+        // Save a byte array in the photos folder, return the save path (file name)
         public string ConvertToSavedPath(byte[] imageBytes, FileType fileType)
         {
             if (imageBytes == null || imageBytes.Length == 0)
@@ -66,11 +66,11 @@ namespace SafetyTraining.Services
             string extensionWithPeriod = this.GetFileExtensionWithPeriod(fileType);
             // Returns a full path inside the photos folder. Only the file name is handed back to
             // the caller.
-            string filename = GetNextUniqueFilename(prefix, extensionWithPeriod, 0);
-            File.WriteAllBytes(filename, imageBytes);
+            string fullPath = GetNextUniqueFilename(prefix, extensionWithPeriod, 0);
+            File.WriteAllBytes(fullPath, imageBytes);
             // CONVERT "full path" to "save path"
             // Just a file name
-            return Path.GetFileName(filename);
+            return Path.GetFileName(fullPath);
         }
 
         // Takes a save path and turns it into a full path
@@ -128,8 +128,8 @@ namespace SafetyTraining.Services
             // A name containing none of them gets an empty prefix, which produces names like
             // "_0.jpg".
             string prefix = this.GetFilePrefix(fileName);
-            string extentionWithPeriod = Path.GetExtension(fileName);
-            string copyFileName = GetNextUniqueFilename(prefix, extentionWithPeriod, 0);
+            string extensionWithPeriod = Path.GetExtension(fileName);
+            string copyFileName = GetNextUniqueFilename(prefix, extensionWithPeriod, 0);
             string copyFullPath = Path.Combine(this.GetPhotosFolderPath(), copyFileName);
 
             // Throws if the source file does not exist in the photos folder.
@@ -171,7 +171,7 @@ namespace SafetyTraining.Services
             {
                 // On Android, a database found at the older databases path is moved to the new
                 // location once, and only when no database exists there yet.
-                databasePath = Path.Combine(Path.Combine(new string[] { Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) }), fileName);
+                databasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), fileName);
                 if (!File.Exists(databasePath))
                 {
                   string prevPath = $"/data/data/{AppInfo.PackageName}/databases/{fileName}";

@@ -8,6 +8,6 @@ namespace SafetyTraining.Services
     {
         Task DeleteAllMenuItems();
         Task<List<MenuItem>> GetAllMenuItems();
-        Task<int> Save(MenuItem _menuItem);
+        Task<int> Save(MenuItem menuItem);
     }
 }

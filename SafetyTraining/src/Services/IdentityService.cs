@@ -42,7 +42,7 @@ namespace SafetyTraining.Services
             body["grant_type"] = "refresh_token";
             body["client_id"] = "YOUR_CLIENT_ID";
             body["refresh_token"] = this._Variables.RefreshToken;
-            var authResultString = await this.TryToVerifyOAuthTokenInTheService(body);
+            var authResultString = await this.TryToRefreshOAuthTokens(body);
             // Null means the token request threw.
             if (authResultString == null)
             {
@@ -56,7 +56,7 @@ namespace SafetyTraining.Services
             return await this.VerifyUUID();
         }
 
-        private async Task<string> TryToVerifyOAuthTokenInTheService(Dictionary<string, string> parameters)
+        private async Task<string> TryToRefreshOAuthTokens(Dictionary<string, string> parameters)
         {
             try
             {

@@ -38,8 +38,8 @@ namespace SafetyTraining.Services
         {
             // Removes the old item and appends the new one, so an updated item moves to the end.
             // An unknown id still appends the item and returns true.
-            var _item = items.Where((Item arg) => arg.Id == item.Id).FirstOrDefault();
-            items.Remove(_item);
+            var oldItem = items.Where((Item arg) => arg.Id == item.Id).FirstOrDefault();
+            items.Remove(oldItem);
             items.Add(item);
 
             return await Task.FromResult(true);
@@ -48,8 +48,8 @@ namespace SafetyTraining.Services
         public async Task<bool> DeleteItemAsync(string id)
         {
             // An unknown id changes nothing and still returns true.
-            var _item = items.Where((Item arg) => arg.Id == id).FirstOrDefault();
-            items.Remove(_item);
+            var oldItem = items.Where((Item arg) => arg.Id == id).FirstOrDefault();
+            items.Remove(oldItem);
 
             return await Task.FromResult(true);
         }

@@ -117,7 +117,7 @@ namespace SafetyTraining.Services
             parameters["uuid"] = _Variables.UUID;
             parameters["accessCode"] = accessCode;
             // The service takes the device kind as "1" for a tablet and "0" for anything else.
-            parameters["tablet"] = _Variables.IsTablet() ? "1" : "0";
+            parameters["tablet"] = _Variables.IsTablet() ? Constants.One : Constants.Zero;
             parameters["syskey"] = "YOUR_SYSKEY";
 
             var result = await PostAndReturnList<TrainingUser>(UserLoginUrl, parameters);
@@ -137,8 +137,7 @@ namespace SafetyTraining.Services
             var parameters = new Dictionary<string, string>();
             parameters["traininguserid"] = traininguserid.ToString();
 
-            var result = await PostAndReturnString(DeleteAccountUrl, parameters);
-            return result;
+            return await PostAndReturnString(DeleteAccountUrl, parameters);
         }
 
         /// <summary>
@@ -167,7 +166,7 @@ namespace SafetyTraining.Services
             var parameters = new Dictionary<string, string>();
             parameters["username"] = _Variables.UsersLogin;
             parameters["uuid"] = _Variables.UUID;
-            parameters["tablet"] = _Variables.IsTablet() ? "1" : "0";
+            parameters["tablet"] = _Variables.IsTablet() ? Constants.One : Constants.Zero;
             parameters["syskey"] = "YOUR_SYSKEY";
 
             using (var http = new HttpClient())
@@ -194,7 +193,7 @@ namespace SafetyTraining.Services
             var parameters = new Dictionary<string, string>();
             parameters["username"] = _Variables.UsersLogin;
             parameters["uuid"] = _Variables.UUID;
-            parameters["tablet"] = _Variables.IsTablet() ? "1" : "0";
+            parameters["tablet"] = _Variables.IsTablet() ? Constants.One : Constants.Zero;
             parameters["syskey"] = "YOUR_SYSKEY";
 
             var result = await PostAndReturnList<TrainingUser>(GetUserSettingsUrl, parameters);
@@ -341,8 +340,7 @@ namespace SafetyTraining.Services
             var parameters = CreateServiceParameters();
             parameters["trainingEventsId"] = trainingEventId.ToString();
             // Each attendee is encoded as "id~Selected" and the entries are joined with commas.
-            // For example, users 12 (selected) and 15 (not selected) give "12~True,15~False",
-            // because bool.ToString yields True or False.
+            // For example, users 12 (selected) and 15 (not selected) give "12~1,15~0".
             parameters["trainingUsers"] = string.Join(",", attendance.Select(x => string.Format("{0}~{1}", x.TrainingUserId, x.Selected)));
 
             return PostAndReturnSuccess(UpdateTrainingEventsUsersAttendanceUrl, parameters);
@@ -362,7 +360,7 @@ namespace SafetyTraining.Services
         public Task<bool> SaveSignature(int trainingEventId, int userId, byte[] signature)
         {
             var parameters = CreateServiceParameters();
-            parameters["signature"] = "1";
+            parameters["signature"] = Constants.One;
             parameters["trainingEventsId"] = trainingEventId.ToString();
             parameters["trainingUserId"] = userId.ToString();
 
@@ -385,7 +383,7 @@ namespace SafetyTraining.Services
         public Task<bool> SavePhoto(int trainingEventId, byte[] photo)
         {
             var parameters = CreateServiceParameters();
-            parameters["signature"] = "0";
+            parameters["signature"] = Constants.Zero;
             parameters["trainingEventsId"] = trainingEventId.ToString();
             parameters["trainingUserId"] = "0";
 
@@ -666,9 +664,9 @@ namespace SafetyTraining.Services
         {
             // Builds "UserId~Selected" pairs joined with commas, in the same shape as the
             // attendance list in Save.
-            var user = topicUsers.Select(x => x.UserId + "~" + x.Selected).ToArray();
+            var pairs = topicUsers.Select(x => x.UserId + "~" + x.Selected).ToArray();
 
-            return string.Join(",", user);
+            return string.Join(",", pairs);
         }
 
         private async Task<bool> UploadFile(string uploadUrl, byte[] bytes, Dictionary<string, string> parameters, string fileInputName = "img", string fileName = "filename.jpg")
@@ -676,9 +674,9 @@ namespace SafetyTraining.Services
             var multiContent = new MultipartFormDataContent();
 
             // Null field values are sent as empty strings, since StringContent cannot take null.
-            foreach (var values in parameters)
+            foreach (var field in parameters)
             {
-                multiContent.Add(new StringContent(values.Value ?? string.Empty), values.Key);
+                multiContent.Add(new StringContent(field.Value ?? string.Empty), field.Key);
             }
 
             // The file part goes last, under the given form field and file name. The server tells
@@ -702,9 +700,9 @@ namespace SafetyTraining.Services
         {
             var multiContent = new MultipartFormDataContent();
 
-            foreach (var values in parameters)
+            foreach (var field in parameters)
             {
-                multiContent.Add(new StringContent(values.Value ?? string.Empty), values.Key);
+                multiContent.Add(new StringContent(field.Value ?? string.Empty), field.Key);
             }
 
             multiContent.Add(new StreamContent(new MemoryStream(bytes)), fileInputName, fileName);

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using SafetyTraining.ViewModels.Edit;
 using SafetyTraining.Views;
 using Xamarin.Forms;
@@ -14,27 +15,27 @@ namespace SafetyTraining.Services
         {
         }
 
-        public System.Threading.Tasks.Task NavigateTo(string route)
+        public Task NavigateTo(string route)
         {
             return Shell.Current.GoToAsync(route);
         }
 
-        public System.Threading.Tasks.Task GoBack()
+        public Task GoBack()
         {
             return Shell.Current.Navigation.PopAsync();
         }
 
-        public System.Threading.Tasks.Task GoBackModal()
+        public Task GoBackModal()
         {
             return Shell.Current.Navigation.PopModalAsync();
         }
 
-        public System.Threading.Tasks.Task LoginAssistance()
+        public Task LoginAssistance()
         {
             return Shell.Current.Navigation.PushModalAsync(new LoginAssistance());
         }
 
-        public System.Threading.Tasks.Task Registration()
+        public Task Registration()
         {
             return Shell.Current.Navigation.PushModalAsync(new RegistrationPage());
         }
@@ -43,13 +44,13 @@ namespace SafetyTraining.Services
         /// The signature page gets the caller's view model as its binding context, so edits made
         /// there are visible to the caller after going back.
         /// </summary>
-        public System.Threading.Tasks.Task EditSingleSignature(SignaturesViewModel viewModel)
+        public Task EditSingleSignature(SignaturesViewModel viewModel)
         {
             var page = new EditSingleSignaturePage {BindingContext = viewModel};
             return Shell.Current.Navigation.PushAsync(page);
         }
 
-        public System.Threading.Tasks.Task Edit(Models.TrainingEvent trainingEvent)
+        public Task Edit(Models.TrainingEvent trainingEvent)
         {
             // The meeting is handed over through a static property rather than the route, so it
             // must be set before navigating and stays set until overwritten.

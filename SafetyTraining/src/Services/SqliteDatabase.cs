@@ -37,8 +37,7 @@ namespace SafetyTraining.Services
                 // connection.
                 _Connection = new SQLiteAsyncConnection(filePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, true);
 
-                // Connect to database and see if the database has the needed tables.
-                // If not, create them.
+                // The creator works on the new connection; it makes the needed tables below.
                 _Creator = new SqliteDatabaseCreator(_Connection);
 
                 // Migrate db structure if needed.
@@ -105,7 +104,7 @@ namespace SafetyTraining.Services
         {
             var migratorType = typeof(MigratorBase);
 
-            var migratorTypes =
+            var migrators =
                 migratorType
                     .Assembly
                     .ExportedTypes
@@ -116,7 +115,7 @@ namespace SafetyTraining.Services
                     .Cast<MigratorBase>()
                     .ToList();
 
-            return migratorTypes;
+            return migrators;
         }
 
         private async Task CreateTablesIfNeeded()
@@ -134,9 +133,9 @@ namespace SafetyTraining.Services
             return _Connection.Table<MenuItem>().ToListAsync();
         }
 
-        public Task<int> Save(MenuItem _menuItem)
+        public Task<int> Save(MenuItem menuItem)
         {
-            return _Connection.InsertAsync(_menuItem);
+            return _Connection.InsertAsync(menuItem);
         }
 
         public async Task<byte[]> GetPhotoBytes(string filePath)

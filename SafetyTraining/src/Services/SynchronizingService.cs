@@ -72,7 +72,7 @@ namespace SafetyTraining.Services
                 {
                     attendance.SignatureFile = await DownloadSignature(attendance.SignatureFile);
                 }
-                var saveAttendanceSuccess = await TrytoSaveAttendanceInDatabase(meeting, attendees);
+                var saveAttendanceSuccess = await TryToSaveAttendanceInDatabase(meeting, attendees);
                 if (!saveAttendanceSuccess)
                 {
                     OnProgress($"Failed to save attendees for {meeting.Title}.");
@@ -166,7 +166,7 @@ namespace SafetyTraining.Services
             return saveMeetingSuccess && saveAttendanceSuccess;
         }
 
-        private async Task<bool> TrytoSaveAttendanceInDatabase(TrainingEvent meeting, List<EventUser> attendees)
+        private async Task<bool> TryToSaveAttendanceInDatabase(TrainingEvent meeting, List<EventUser> attendees)
         {
             try
             {
