@@ -181,8 +181,8 @@ namespace SafetyTraining.ViewModels
         private readonly IFileManager _FileManager;
 
         /// <summary>
-        /// The search that the current talk list came from. It stays empty while browsing by source
-        /// and category, and OnBackButton uses that to choose where to return.
+        /// The search that the current talk list came from, passed to GetToolBoxTalks. It stays
+        /// empty while browsing by source and category.
         /// </summary>
         private string _CurrentSearchTerms = string.Empty;
 
@@ -353,11 +353,11 @@ namespace SafetyTraining.ViewModels
             if (Sources.Count > 0)
                 return;
 
-            var categories = await TryToGetIndustriesFromDataProvider();
-            if (categories == null || categories.Count == 0)
+            var industries = await TryToGetIndustriesFromDataProvider();
+            if (industries == null || industries.Count == 0)
                 return;
 
-            categories.ForEach(x => Sources.Add(x));
+            industries.ForEach(x => Sources.Add(x));
         }
 
         private async Task LoadCategories()
@@ -397,7 +397,7 @@ namespace SafetyTraining.ViewModels
             // pass without user input. Selected is a string, and any value other than "0" counts
             // as checked.
             var first = employeeGroups.First();
-            first.Selected = 1.ToString();
+            first.Selected = Constants.One;
 
             employeeGroups
                 .ForEach(x => EmployeeGroups.Add(
@@ -405,7 +405,7 @@ namespace SafetyTraining.ViewModels
                     {
                         Value = x.GroupId.ToString(),
                         Label = x.Name,
-                        IsChecked = x.Selected != 0.ToString(),
+                        IsChecked = x.Selected != Constants.Zero,
                         Color = Quararel.Xamarin.Models.Enums.CheckboxColor.Dark
                     }));
         }
@@ -460,7 +460,7 @@ namespace SafetyTraining.ViewModels
             using var busy = ShowBusyWhileExecuting();
 
             // The typed terms are copied here, so later edits to the search box do not change the
-            // list or the back-button path until Search runs again.
+            // list until Search runs again.
             _CurrentSearchTerms = SearchTerms;
             _CurrentIndustryId = 0;
             _CurrentCategoryId = 0;
@@ -667,9 +667,8 @@ namespace SafetyTraining.ViewModels
         {
             try
             {
-                var localPath = localPdfPath;
-                var photo = await DataProvider.GetPhotoBytes(pdfUrl);
-                File.WriteAllBytes(localPath, photo);
+                var pdfBytes = await DataProvider.GetPhotoBytes(pdfUrl);
+                File.WriteAllBytes(localPdfPath, pdfBytes);
             }
             catch { }
         }

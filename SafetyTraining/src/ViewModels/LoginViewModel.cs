@@ -187,7 +187,7 @@ namespace SafetyTraining.ViewModels
         {
             if(!this.WorkOnline)
             {
-                if(!await this._DialogService.DisplayYesNoAlert($"Go Offline?", "Are you sure you want to switch to offline mode?", "Go Offline", "Cancel"))
+                if(!await this._DialogService.DisplayYesNoAlert("Go Offline?", "Are you sure you want to switch to offline mode?", "Go Offline", "Cancel"))
                 {
                     this.WorkOnline = true;
                     return;
@@ -366,12 +366,12 @@ namespace SafetyTraining.ViewModels
                 return;
             }
 
-            string[] claims = microsoftAuthResponse.IdToken.Split('.');
+            string[] idTokenParts = microsoftAuthResponse.IdToken.Split('.');
 
             this.Variables.AccessToken = microsoftAuthResponse.AccessToken;
             this.Variables.RefreshToken = microsoftAuthResponse.RefreshToken;
 
-            TrainingUser user = await this.TryToProcessLoginTokenInRestService(claims);
+            TrainingUser user = await this.TryToProcessLoginTokenInRestService(idTokenParts);
 
             if(string.IsNullOrWhiteSpace(microsoftResponse) || user == null)
             {
@@ -450,11 +450,11 @@ namespace SafetyTraining.ViewModels
             return null;
         }
 
-        private async Task<TrainingUser> TryToProcessLoginTokenInRestService(string[] claims)
+        private async Task<TrainingUser> TryToProcessLoginTokenInRestService(string[] idTokenParts)
         {
             try
             {
-                return await this._RestService.ProcessLoginTokenAsync(claims[1]);
+                return await this._RestService.ProcessLoginTokenAsync(idTokenParts[1]);
             }
             catch
             {

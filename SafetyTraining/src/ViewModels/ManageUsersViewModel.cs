@@ -172,7 +172,7 @@ namespace SafetyTraining.ViewModels
 				UserGroups.Clear();
 			}
 
-			var userGroups = await TryToGetUserGroupsFromDataProvider();
+			var userGroups = await TryToGetUserGroupsFromRestService();
 
 			if (userGroups is null || userGroups.Count == 0)
 			{
@@ -386,7 +386,7 @@ namespace SafetyTraining.ViewModels
 			}
 		}
 
-		private async Task<List<UserGroup>?> TryToGetUserGroupsFromDataProvider()
+		private async Task<List<UserGroup>?> TryToGetUserGroupsFromRestService()
 		{
 			try
 			{

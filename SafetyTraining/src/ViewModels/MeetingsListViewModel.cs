@@ -59,7 +59,7 @@ namespace SafetyTraining.ViewModels
 
 			// The scheduled and in-progress filter is offered only for account ids below 100000
 			// and only when online; this is fixed when the view model is built.
-			CanShowOnlyScheduledAndInProgress = Variables.AccountID < 100000 && IsOnline;
+			CanShowOnlyScheduledAndInProgress = Variables.AccountID < Constants.FreeAccountsStartingAccountId && IsOnline;
 
 			// Only the exact value "N" disables new meetings; any other value, including null,
 			// allows them.

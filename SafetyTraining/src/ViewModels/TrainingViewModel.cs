@@ -113,7 +113,7 @@ namespace SafetyTraining.ViewModels
 			EmailMaterialCommand = new AsyncCommand(EmailMaterial);
 
             // Computed once here, so it does not follow later connectivity changes.
-            IsEmailShown = Variables.AccountID < 100000 && IsOnline;
+            IsEmailShown = Variables.AccountID < Constants.FreeAccountsStartingAccountId && IsOnline;
         }
 
 		#endregion
@@ -199,8 +199,8 @@ namespace SafetyTraining.ViewModels
 		{
 			try
 			{
-				// The old preview is deleted first so a failed download cannot leave the other
-				// language's PDF in place.
+				// Any older copy of this file is deleted first, so a failed download leaves no stale
+				// file.
 				if(System.IO.File.Exists(localPdfPath))
 				{
 					System.IO.File.Delete(localPdfPath);

@@ -178,7 +178,7 @@ namespace SafetyTraining.ViewModels.Edit
 			{
 				// A group counts as invited only when Selected is exactly "1". Its id is kept as a
 				// string because that is what SaveEvent receives.
-				EmployeeGroups.Add(new CheckboxListItem { IsChecked = x.Selected == "1", Label = x.Name, Value = x.GroupId.ToString(), Color = CheckboxColor.White });
+				EmployeeGroups.Add(new CheckboxListItem { IsChecked = x.Selected == Constants.One, Label = x.Name, Value = x.GroupId.ToString(), Color = CheckboxColor.White });
 			});
 		}
 

@@ -179,20 +179,20 @@ namespace SafetyTraining.ViewModels.Edit
                 {
                     // At most 250 matches are shown. For example, 300 matches gives 250 displayed
                     // items.
-                    if (this.DisplayedUsers.Count < 250)
+                    if (this.DisplayedUsers.Count < Constants.MaximumShownUsers)
                     {
                         this.DisplayedUsers.Add(listItem);
                     }
                 }
                 // NonDisplayedUsers receives the items in _AllUsers that the comparer does not
                 // match to any displayed item.
-                var filteredList = this._AllUsers.Except(this.DisplayedUsers, new UserListItemComparer()).ToList();
-                foreach (var listItem in filteredList)
+                var hiddenUsers = this._AllUsers.Except(this.DisplayedUsers, new UserListItemComparer()).ToList();
+                foreach (var listItem in hiddenUsers)
                 {
                     this.NonDisplayedUsers.Add(listItem);
                 }
 
-                if (this.DisplayedUsers.Count < 250)
+                if (this.DisplayedUsers.Count < Constants.MaximumShownUsers)
                 {
                     this.DisplayedCountLabel = $"Showing {this.DisplayedUsers.Count} of {this.DisplayedUsers.Count} Employees";
                 }
@@ -215,7 +215,7 @@ namespace SafetyTraining.ViewModels.Edit
         {
             // If any displayed item is checked, all displayed items are unchecked; otherwise all
             // are checked. Items hidden by the search are left as they are.
-            bool allShouldBeSelected = !(this.DisplayedUsers.Any(x => x.IsChecked));
+            bool allShouldBeSelected = !this.DisplayedUsers.Any(x => x.IsChecked);
 
             this.DisplayedUsers.ForEach(x =>
             {
@@ -229,7 +229,7 @@ namespace SafetyTraining.ViewModels.Edit
             {
                 // Value must parse as an int, which holds because LoadUsers fills it from
                 // TrainingUserId.
-                var users = this._AllUsers.Except(this._AllUsersOrigin, new UserListItemComparer()).ToList().Select(x => new EventUser
+                var users = this._AllUsers.Except(this._AllUsersOrigin, new UserListItemComparer()).Select(x => new EventUser
                 {
                     TrainingUserId = int.Parse(x.Value),
                     Selected = x.IsChecked ? 1 : 0
