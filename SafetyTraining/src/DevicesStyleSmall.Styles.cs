@@ -201,15 +201,14 @@ namespace SafetyTraining
 
         /// <summary>
         /// Each call builds a separate view tree, so the online and offline headers share no
-        /// elements. It reads "HeaderStackLayout" and "HeaderLabel", so call it only after those
-        /// styles are added.
+        /// elements. It reads "HeaderStackLayout", "HeaderLabel" and "HeaderImage", so call it only
+        /// after those styles are added.
         /// </summary>
         private ContentView CreateHeaderTitleView(string logoSource)
         {
             var grid = new Grid { Padding = new Thickness(0, 0, 0, 0) };
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            // A zero-width first column with the content in column 1 keeps the title off the left
-            // edge only through column 2's reservation.
+            // Column 0 is zero-width; the title sits in the star-sized column 1.
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0) });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             // Reserves 120 on iOS and 65 on Android to the right of the title; other platforms get
@@ -236,7 +235,7 @@ namespace SafetyTraining
 
             stack.Children.Add(new Image
             {
-                Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString(logoSource),
+                Source = logoSource,
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
                 Style = (Style)this["HeaderImage"]

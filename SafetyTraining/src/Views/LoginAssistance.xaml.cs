@@ -14,7 +14,6 @@ namespace SafetyTraining.Views
     public partial class LoginAssistance : ContentPage
     {
         private readonly IRoutingService _Routing;
-        private IVariables vari = Locator.Current.GetService<IVariables>();
         public LoginAssistance()
         {
             InitializeComponent();
@@ -29,7 +28,7 @@ namespace SafetyTraining.Views
             await _Routing.NavigateTo("///login");
         }
 
-        private async void EmailMyCredentialsCommand(object sender, System.EventArgs e)
+        private async void OnEmailMyCredentialsClicked(object sender, System.EventArgs e)
         {
             // Whitespace-only input is rejected locally so no request is sent without an address.
             if (string.IsNullOrWhiteSpace(EmailEntry.Text))
@@ -41,10 +40,9 @@ namespace SafetyTraining.Views
             else
             {
                 var rest = new RestService();
-                Dictionary<string, string> jsonparams = new Dictionary<string, string>();
-                jsonparams.Add("email", EmailEntry.Text);
-                string resturi = RestService.LoginHelpUrl;
-                var result = await rest.PostWebServiceAsync(resturi, jsonparams);
+                Dictionary<string, string> parameters = new Dictionary<string, string>();
+                parameters.Add("email", EmailEntry.Text);
+                var result = await rest.PostWebServiceAsync(RestService.LoginHelpUrl, parameters);
 
                 // An empty or whitespace response is treated as no connection, before any parsing
                 // is attempted.
@@ -83,28 +81,26 @@ namespace SafetyTraining.Views
             }
         }
 
-        private async void EmailMyCredentialsCommandTwo(object sender, EventArgs e)
+        private async void OnEmailSupportClicked(object sender, EventArgs e)
         {
             try
             {
-                string[] StringArray = new string[] { "support@helpdesk.example" };
-                List<string> StringList = new List<string>(StringArray);
                 var message = new EmailMessage
                 {
                     Subject = "Forms App Login Assistance",
                     Body = "",
-                    To = StringList
+                    To = new List<string> { "support@helpdesk.example" }
                 };
 
                 // Composing opens the device's mail app with a draft; failures, including an
                 // unsupported device, are caught and told, so the async void handler cannot crash the app.
                 await Email.ComposeAsync(message);
             }
-            catch (FeatureNotSupportedException fbsEx)
+            catch (FeatureNotSupportedException)
             {
                 await Application.Current.MainPage.DisplayAlert(string.Empty, "You will need to setup an email account in order to send Safety Training an email.", "OK");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await Application.Current.MainPage.DisplayAlert(string.Empty, "You will need to setup an email account in order to send Safety Training an email.", "OK");
             }
