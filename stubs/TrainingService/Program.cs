@@ -135,7 +135,7 @@ IResult Training(string m, IFormCollection f, string b)
     {
         case "userlogin":
         {
-            var u = Login(F("username"));
+            var u = FindUser(F("username"));
             if (u == null || u.Password != F("password")) return Wrap(Answer("Invalid"));
             if (Refused(u) is string refused) return Wrap(Answer(refused));
             var tablet = F("tablet") == "1";
@@ -164,7 +164,7 @@ IResult Training(string m, IFormCollection f, string b)
         case "processlogintoken":
         {
             // Only id tokens this authority issued are taken; their claims name the user.
-            var u = idTokens.Contains(F("token")) ? Login(JsonNode.Parse(FromB64Url(F("token")))?["upn"]?.ToString()) : null;
+            var u = idTokens.Contains(F("token")) ? FindUser(JsonNode.Parse(FromB64Url(F("token")))?["upn"]?.ToString()) : null;
             if (u == null) return Wrap(Answer("Invalid"));
             if (Refused(u) is string refused) return Wrap(Answer(refused));
             // The directory vouches for the user, so this device takes the user's device ids.
@@ -174,17 +174,17 @@ IResult Training(string m, IFormCollection f, string b)
         }
         case "verifyuuid":
         {
-            var u = Login(F("username"));
-            return Wrap(u != null && Device(u, F("uuid")) && Refused(u) == null ? "Valid" : "Invalid");
+            var u = FindUser(F("username"));
+            return Wrap(u != null && IsUsersDevice(u, F("uuid")) && Refused(u) == null ? "Valid" : "Invalid");
         }
         case "getusersettings":
         {
-            var u = Login(F("username"));
-            return u != null && Device(u, F("uuid")) ? Wrap(new[] { Person(u, true) }) : Wrap("Invalid UUID");
+            var u = FindUser(F("username"));
+            return u != null && IsUsersDevice(u, F("uuid")) ? Wrap(new[] { Person(u, true) }) : Wrap("Invalid UUID");
         }
         case "resetpassword":
         {
-            var u = Login(F("username"));
+            var u = FindUser(F("username"));
             if (u == null) return Wrap("error");
             u.ResetToken = NewId();
             Mail(u.Email, "Reset your password", $"Open {b}resetpassword?token={u.ResetToken} to reset your password.");
@@ -192,7 +192,7 @@ IResult Training(string m, IFormCollection f, string b)
         }
         case "loginhelp":
         {
-            var u = Login(F("email"));
+            var u = FindUser(F("email"));
             if (u == null || !string.Equals(u.Email, F("email"), StringComparison.OrdinalIgnoreCase)) return Wrap("error");
             if (!u.Verified)
             {
@@ -212,7 +212,7 @@ IResult Training(string m, IFormCollection f, string b)
             object Reply(string code, string header, string message) => new { ResponseCode = code, ResponseMessage = message, MessageHeader = header, ResponseData = reg };
             if (V("firstName") == "" || V("lastName") == "" || !V("email").Contains('@'))
                 return Wrap(Reply("400", "Missing Information", "Please enter your first name, last name and a valid email."));
-            if (Login(V("email")) != null)
+            if (FindUser(V("email")) != null)
                 return Wrap(Reply("409", "Already Registered", "An account with this email already exists. Use Login Assistance to get your credentials."));
             // Free accounts take ids from 100000 up.
             var account = new Account { Id = Math.Max(100000, db.Accounts.Max(x => x.Id) + 1), Name = V("company") != "" ? V("company") : V("firstName") + " " + V("lastName") };
@@ -240,7 +240,7 @@ IResult Training(string m, IFormCollection f, string b)
     // Every other call carries the session fields; trainerUserId always names the signed-in user, while
     // trainingUserId is overwritten by some calls with the employee they are about.
     var me = db.Users.FirstOrDefault(x => x.Username != null && x.Id == I("trainerUserId"));
-    if (me == null || !Device(me, F("uuid"))) return Wrap("Invalid UUID", statusOnly.Contains(m) ? 403 : 200);
+    if (me == null || !IsUsersDevice(me, F("uuid"))) return Wrap("Invalid UUID", statusOnly.Contains(m) ? 403 : 200);
     var acct = me.AccountId;
     var ev = db.Meetings.FirstOrDefault(x => x.AccountId == acct && x.Status != "D" && x.Id == I(m == "validateevent" ? "trainingEventId" : "trainingEventsId"));
     var fail = Wrap("error", 404);
@@ -429,12 +429,12 @@ void Mail(string? to, string subject, string body)
     Console.WriteLine($"OUTBOX to {to}: {subject} | {body}");
 }
 
-User? Login(string? name) => db.Users.FirstOrDefault(x => x.Username != null && name != null
+User? FindUser(string? name) => db.Users.FirstOrDefault(x => x.Username != null && name != null
     && (string.Equals(x.Username, name.Trim(), StringComparison.OrdinalIgnoreCase) || string.Equals(x.Email, name.Trim(), StringComparison.OrdinalIgnoreCase)));
 
 string? Refused(User u) => db.Accounts.First(x => x.Id == u.AccountId).Status switch { "Hold" => "Account On Hold", "Expired" => "Expired", _ => null };
 
-bool Device(User u, string uuid) => uuid != "" && (uuid == u.Uuid || uuid == u.TabletUuid);
+bool IsUsersDevice(User u, string uuid) => uuid != "" && (uuid == u.Uuid || uuid == u.TabletUuid);
 
 object Person(User u, bool self) => self
     ? new { u = u.Id.ToString(), tu = u.Id.ToString(), a = u.AccountId.ToString(), un = u.Username ?? "", pw = u.Password ?? "", e = u.Email ?? "", f = u.FirstName, l = u.LastName,

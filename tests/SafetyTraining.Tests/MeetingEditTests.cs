@@ -104,19 +104,19 @@ namespace SafetyTraining.Tests
             bool Shows(Page p, string text) => Find<Button>(p, b => b.Text == text).IsVisible;
             Assert.Equal("signatureNav.png", Icon("Moore"));
 
-            var pad = await Choose("Moore");
-            Assert.False(Shows(pad, "Save Signature"));
-            PhonePlatform.Invoke(() => Find<SfSignaturePad>(pad).AddStroke(new[] { new Point(10, 10), new Point(120, 60), new Point(220, 20) }));
-            await Wait(() => Shows(pad, "Accept"));
-            Tap(pad, "Accept");
-            await Wait(() => Shows(pad, "Save Signature"));
-            Tap(pad, "Save Signature");
+            var signaturePage = await Choose("Moore");
+            Assert.False(Shows(signaturePage, "Save Signature"));
+            PhonePlatform.Invoke(() => Find<SfSignaturePad>(signaturePage).AddStroke(new[] { new Point(10, 10), new Point(120, 60), new Point(220, 20) }));
+            await Wait(() => Shows(signaturePage, "Accept"));
+            Tap(signaturePage, "Accept");
+            await Wait(() => Shows(signaturePage, "Save Signature"));
+            Tap(signaturePage, "Save Signature");
             Assert.True(await AppStart.AlertShown("Signature saved."));
             await Wait(() => AppStart.CurrentPage() == page && Icon("Moore") == "signatureNav_sel.png");
 
-            pad = await Choose("Moore");
-            await Wait(() => vm.Signatures.SelectedSignatureBytes != null && Shows(pad, "Delete Signature") && !Shows(pad, "Save Signature"));
-            Tap(pad, "Delete Signature");
+            signaturePage = await Choose("Moore");
+            await Wait(() => vm.Signatures.SelectedSignatureBytes != null && Shows(signaturePage, "Delete Signature") && !Shows(signaturePage, "Save Signature"));
+            Tap(signaturePage, "Delete Signature");
             Assert.True(await AppStart.AlertShown("The signature has been deleted."));
             await Wait(() => AppStart.CurrentPage() == page && Icon("Moore") == "signatureNav.png");
             Assert.All(await PhonePlatform.Run(() => new RestService().GetSignatures(102)), s => Assert.Equal("", s.SignatureFile));

@@ -79,7 +79,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
             set => SetValue(IsSwipeEnabledProperty, value);
         }
 
-        internal void Select(TabViewItem selected)
+        internal void UnselectOthers(TabViewItem selected)
         {
             foreach (TabViewItem item in TabItems.Where(i => i != selected))
             {
@@ -253,7 +253,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
                 ContentHost.IsVisible = IsSelected;
                 if (IsSelected)
                 {
-                    TabView?.Select(this);
+                    TabView?.UnselectOthers(this);
                 }
             }
             UpdateHeader();
